@@ -1,0 +1,22 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Opaque native layout whose 288-byte size must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 288), NativeCppClass]
+[UnsafeValueType]
+struct CmjCohumanTask
+{
+    private Int64 m_nativeData;
+};
+
+/// <summary>
+/// Fixed 16-byte native holder layout that must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16), NativeCppClass]
+struct CmjCohumanTaskHolder
+{
+    private Int64 m_nativeData;
+};

@@ -1,0 +1,14 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+using Elnerex.Wildcat.RestClient.ApiV1;
+
+/// <summary>
+/// Opaque native layout whose 80-byte size must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 80), NativeCppClass]
+struct CmjIntercomBridge
+{
+    private Int64 m_nativeData;
+};

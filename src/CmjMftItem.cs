@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Opaque native layout whose 32-byte size must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 32), NativeCppClass]
+struct CmjMftItem
+{
+    private Int64 m_nativeData;
+};
+
+/// <summary>
+/// Fixed 16-byte native holder layout that must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16), NativeCppClass]
+struct CmjMftItemHolder
+{
+    private Int64 m_nativeData;
+};

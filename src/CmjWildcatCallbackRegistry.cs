@@ -1,0 +1,12 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Opaque native layout whose 24-byte size must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 24), NativeCppClass]
+struct CmjWildcatCallbackRegistry
+{
+    private Int64 m_nativeData;
+};

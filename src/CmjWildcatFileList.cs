@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Opaque native layout whose 248-byte size must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 248), NativeCppClass]
+[UnsafeValueType]
+struct CmjWildcatFileList
+{
+    private Int64 m_nativeData;
+};

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using Elnerex.Wildcat.RestClient;
+
+/// <summary>
+/// Opaque native layout whose 80-byte size must match the native type.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 80), NativeCppClass]
+struct CmjWildcatItemCache
+{
+    private Int64 m_nativeData;
+};

@@ -1,0 +1,101 @@
+using System;
+using System.Runtime.InteropServices;
+using Elnerex.Wildcat.RestClient;
+using Elnerex.Wildcat.Onyx;
+using System.Net.Http;
+using Elnerex.IO;
+
+/// <summary>
+/// Receives request outcomes for a native host and keeps the REST error, HTTP status and request
+/// type for it to read back.
+/// </summary>
+public class CmjWildcatRequestCallback : RestRequestCallbacks
+{
+
+    public unsafe CmjWildcatRequestCallback(CmjWildcatRequestCallbackHost* pHost, EmjWildcatRestRequestType requestType)
+    {
+        m_pHost = pHost;
+        m_requestType = requestType;
+        // Initialize runs after the host and request type are stored, so it can already see both.
+        this.Initialize();
+    }
+
+    public unsafe CmjWildcatRequestCallbackHost* GetHost()
+    {
+        return m_pHost;
+    }
+
+    /// <summary>
+    /// The host pointer is not owned here; swapping or clearing it frees nothing.
+    /// </summary>
+    public unsafe void SetHost(CmjWildcatRequestCallbackHost* pHost)
+    {
+        m_pHost = pHost;
+    }
+
+    public EmjWildcatRestError GetRestError()
+    {
+        return m_restError;
+    }
+
+    public Int32 GetHttpStatusCode()
+    {
+        return m_httpStatusCode;
+    }
+
+    public EmjWildcatRestRequestType GetRequestType()
+    {
+        return m_requestType;
+    }
+
+    /// <summary>
+    /// Cancellation is ignored here, so no error, status or finished flag is recorded for it.
+    /// </summary>
+    public override void OnRequestCanceled([MarshalAs(UnmanagedType.U1)]Boolean taskWasCanceled)
+    {
+    }
+
+    public void SetErrorInternal(EmjWildcatRestError restError)
+    {
+        m_restError = restError;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    protected Boolean IsFinished()
+    {
+        return m_isFinished;
+    }
+
+    /// <summary>
+    /// The callback is unregistered before the request id is deleted and nulled, so a second call
+    /// skips the delete.
+    /// </summary>
+    protected unsafe void PerformCleanup()
+    {
+        if (NativeModule.s_pCallbackRegistry != null)
+        {
+            NativeModule.UnregisterCallback(NativeModule.s_pCallbackRegistry, this);
+        }
+        {
+            CmjWildcatId* tempObj__pRequestId = m_pRequestId;
+            if (null != tempObj__pRequestId)
+            {
+                // The 24-byte size passed to delete must match how the request id was allocated.
+                NativeModule.delete(tempObj__pRequestId, 24UL);
+            }
+        }
+        m_pRequestId = null;
+    }
+    private static EmjWildcatRestError GetError(Int32 statusCode)
+    {
+        // A plain cast, so status codes outside the enum's named values pass through unchanged.
+        EmjWildcatRestError restError = (EmjWildcatRestError)statusCode;
+        return restError;
+    }
+    private Boolean m_isFinished;
+    private Int32 m_httpStatusCode;
+    private unsafe CmjWildcatId* m_pRequestId;
+    private EmjWildcatRestError m_restError;
+    private unsafe CmjWildcatRequestCallbackHost* m_pHost;
+    private EmjWildcatRestRequestType m_requestType;
+}

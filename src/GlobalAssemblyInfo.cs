@@ -1,0 +1,1 @@
+[assembly: vc.cppcli.attributes.ax.CppInlineNamespaceAttribute("Autodesk.Framework")]

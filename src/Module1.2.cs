@@ -1,0 +1,1017 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Elnerex.IO.Grid;
+using Elnerex.IO.Utilities.Converters;
+using Elnerex.Wildcat.RestClient.RemoteFiles;
+using Elnerex.Wildcat.RestClient.RemoteSocket;
+
+// ReSharper disable InconsistentNaming
+// ReSharper disable once CheckNamespace
+internal partial class Module1
+{
+    // ReSharper disable once IdentifierTypo
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool drj(CmjOneDriveFileBridge* c, ATL.bm* driveId, ATL.bm* itemId, ATL.bm* destPath, std.vo* cancelFlag)
+    {
+        // A zero in the word at offset 4 ends the call with false before any managed object is
+        // looked up or cast, so the download is only started when that slot is set.
+        if (*(int*)((byte*)c + 4) == 0)
+        {
+            return false;
+        }
+
+        try
+        {
+            var place = (OneDrivePlace)bqi((fx*)((byte*)dpn((CmjRemoteFileBridge*)c) + 4));
+            CancellationTokenSource ctSource = new CancellationTokenSource();
+            CancellationToken ctToken = ctSource.Token;
+            var task = place.DownloadCCLFileAsync(new string(ege((ATL.bn*)driveId)), new string(ege((ATL.bn*)itemId)), new string(ege((ATL.bn*)destPath)), ctToken);
+            // Result is read only after drb reports true. On false the call returns at once and
+            // the task is left without its result being read.
+            if (!drb(task, ctSource, cancelFlag, 50))
+            {
+                return false;
+            }
+
+            // Result rethrows a faulted or cancelled task as an AggregateException. The catch
+            // below turns that into a false return, so native callers never see a managed
+            // exception.
+            return task.Result;
+        }
+        catch (Exception)
+        {
+        }
+
+        return false;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool drm(CmjSharePointFileBridge* c, ATL.bm* driveId, ATL.bm* itemId, ATL.bm* destPath, std.vo* cancelFlag)
+    {
+        // This has the same guard as the OneDrive path. A zero at offset 4 returns false before
+        // the SharePoint place is resolved.
+        if (*(int*)((byte*)c + 4) == 0)
+        {
+            return false;
+        }
+
+        try
+        {
+            var place = (SharePointPlace)bqi((fx*)((byte*)dpn((CmjRemoteFileBridge*)c) + 4));
+            CancellationTokenSource ctSource = new CancellationTokenSource();
+            CancellationToken ctToken = ctSource.Token;
+            var task = place.DownloadCCLFileAsync(new string(ege((ATL.bn*)driveId)), new string(ege((ATL.bn*)itemId)), new string(ege((ATL.bn*)destPath)), ctToken);
+            // This keeps the same rule as the OneDrive path: a false from drb returns false
+            // without reading task.Result.
+            if (!drb(task, ctSource, cancelFlag, 50))
+            {
+                return false;
+            }
+
+            return task.Result;
+        }
+        catch (Exception)
+        {
+        }
+
+        return false;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool drp(CmjMindManagerCloudFileBridge* c, ATL.bm* driveId, ATL.bm* itemId, ATL.bm* destPath, std.vo* cancelFlag)
+    {
+        // This has the same guard as the other download bridges. Without it the cast below could
+        // run on an unset slot.
+        if (*(int*)((byte*)c + 4) == 0)
+        {
+            return false;
+        }
+
+        try
+        {
+            var place = (MindManagerCloudPlace)bqi((fx*)((byte*)dpn((CmjRemoteFileBridge*)c) + 4));
+            CancellationTokenSource ctSource = new CancellationTokenSource();
+            CancellationToken ctToken = ctSource.Token;
+            var task = place.DownloadCCLFileAsync(new string(ege((ATL.bn*)driveId)), new string(ege((ATL.bn*)itemId)), new string(ege((ATL.bn*)destPath)), ctToken);
+            // A false from drb returns false here too. Result is only read after drb succeeds.
+            if (!drb(task, ctSource, cancelFlag, 50))
+            {
+                return false;
+            }
+
+            return task.Result;
+        }
+        catch (Exception)
+        {
+        }
+
+        return false;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe ATL.vq* drs(ATL.vq* c, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize)
+    {
+        *(int*)c = 0;
+        *(int*)((byte*)c + 4) = 0;
+        *(int*)((byte*)c + 8) = (int)nBins;
+        *(float*)((byte*)c + 12) = fOptimalLoad;
+        *(float*)((byte*)c + 16) = fLoThreshold;
+        *(float*)((byte*)c + 20) = fHiThreshold;
+        *(int*)((byte*)c + 24) = -1;
+        *(int*)((byte*)c + 28) = 0;
+        *(int*)((byte*)c + 32) = 0;
+        *(int*)((byte*)c + 36) = (int)nBlockSize;
+        *(int*)((byte*)c + 40) = 0;
+        *(int*)((byte*)c + 44) = 0;
+        // Passing false only recomputes the thresholds. No rehash is attempted while the table is
+        // still empty and has no buckets.
+        dsf(c, fOptimalLoad, fLoThreshold, fHiThreshold, false);
+        return c;
+    }
+
+    internal static unsafe int* drw(ATL.vq* c, __POSITION** pos)
+    {
+        // A zero position marks the end of iteration. It raises 0x80004005 (E_FAIL) instead of
+        // dereferencing a null node.
+        uint position = (uint)*(int*)pos;
+        if (position == 0u)
+        {
+            bho(unchecked((int)0x80004005));
+        }
+
+        var pNode = (ATL.vq.CNode*)position;
+        *(int*)pos = (int)dsi(c, pNode);
+        // The cursor is advanced to the next node before the node's value slot at offset 4 is
+        // returned.
+        return (int*)((byte*)pNode + 4);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dry(std.vn* c)
+    {
+        dsj(c);
+    }
+
+    internal static unsafe std.vn* drz(std.vn* c, std.vn* _Right)
+    {
+        // The source's three pointers are read and zeroed, so the source ends up empty and only
+        // the destination owns the buffer.
+        int end = *(int*)((byte*)_Right + 8);
+        *(int*)((byte*)_Right + 8) = 0;
+        int last = *(int*)((byte*)_Right + 4);
+        *(int*)((byte*)_Right + 4) = 0;
+        int first = *(int*)_Right;
+        *(int*)_Right = 0;
+        *(int*)c = first;
+        *(int*)((byte*)c + 4) = last;
+        *(int*)((byte*)c + 8) = end;
+        return c;
+    }
+
+    internal static unsafe std.vn* drz(std.vn* c)
+    {
+        *(int*)c = 0;
+        *(int*)((byte*)c + 4) = 0;
+        *(int*)((byte*)c + 8) = 0;
+        return c;
+    }
+
+    internal static unsafe sbyte* dsb(std.vt* _Source)
+    {
+        return (sbyte*)_Source;
+    }
+
+    internal static unsafe SmjCCLItemInfo* dsc(std.vn* c, SmjCCLItemInfo* e)
+    {
+        uint last = (uint)*(int*)((byte*)c + 4);
+        // When last differs from end there is spare capacity, and the element is built in place.
+        // Otherwise dsl takes the full-buffer path.
+        if ((int)last != *(int*)((byte*)c + 8))
+        {
+            return dsk(c, e);
+        }
+
+        return dsl(c, last, e);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dsf(ATL.vq* c, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow)
+    {
+        *(float*)((byte*)c + 12) = fOptimalLoad;
+        *(float*)((byte*)c + 16) = fLoThreshold;
+        *(float*)((byte*)c + 20) = fHiThreshold;
+        // Thresholds are recomputed from the new factors first. The rehash test below depends on
+        // the updated values at offsets 24 and 28.
+        dst(c);
+        if (bRehashNow)
+        {
+            uint count = (uint)*(int*)((byte*)c + 4);
+            // A rehash happens only when the count falls outside [low threshold, high threshold].
+            // A count inside that range leaves the bins alone.
+            if (count > (uint)*(int*)((byte*)c + 24) || count < (uint)*(int*)((byte*)c + 28))
+            {
+                dso(c, dsp(c, count));
+            }
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe SmjCCLItemInfo* dsk(std.vn* c, SmjCCLItemInfo* e)
+    {
+        // The element is copy-constructed into the slot at last, and then last moves by one
+        // 40-byte element. The returned pointer is the new element.
+        djy((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        int last = *(int*)((byte*)c + 4);
+        *(int*)((byte*)c + 4) = last + 40;
+        return (SmjCCLItemInfo*)last;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dsr(ATL.vq* c, ATL.vq.CNode* pNode)
+    {
+        // A null node raises E_FAIL before anything is destroyed or unlinked.
+        if (pNode == null)
+        {
+            bho(unchecked((int)0x80004005));
+        }
+
+        // The node's contents are destroyed, and the node is then pushed onto the free list at
+        // offset 44 for reuse instead of being freed.
+        egb((ATL.bm*)pNode);
+        *(int*)((byte*)pNode + 8) = *(int*)((byte*)c + 44);
+        *(int*)((byte*)c + 44) = (int)pNode;
+        *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) - 1;
+        uint count = (uint)*(int*)((byte*)c + 4);
+        // Shrinking happens only while the word at offset 32 is zero, even when the count drops
+        // below the low threshold.
+        if (count < (uint)*(int*)((byte*)c + 28) && *(int*)((byte*)c + 32) == 0)
+        {
+            dso(c, dsp(c, count));
+        }
+
+        // Once the last element is gone, every block is released. Free-list nodes live inside
+        // those blocks, so dss clears the free list as well.
+        if (*(int*)((byte*)c + 4) == 0)
+        {
+            dss(c);
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dss(ATL.vq* c)
+    {
+        *(int*)((byte*)c + 44) = 0;
+        // Blocks form a chain through their first word. Each next pointer is read before its block
+        // is freed.
+        uint blocks = (uint)*(int*)((byte*)c + 40);
+        if (blocks != 0u)
+        {
+            var block = (ATL.CAtlPlex*)blocks;
+            ATL.CAtlPlex* next;
+            do
+            {
+                next = (ATL.CAtlPlex*)*(int*)block;
+                free((void*)block);
+                block = next;
+            }
+            while (next != null);
+
+            *(int*)((byte*)c + 40) = 0;
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dst(ATL.vq* c)
+    {
+        // The thresholds scale with the bin count. For example, with 17 bins and factors 2.25 and
+        // 0.25, the high threshold is 38 and the low one is 4.
+        float bins = (float)(double)(uint)*(int*)((byte*)c + 8);
+        *(uint*)((byte*)c + 24) = (uint)((double)*(float*)((byte*)c + 20) * bins);
+        uint loThreshold = (uint)((double)*(float*)((byte*)c + 16) * bins);
+        *(int*)((byte*)c + 28) = (int)loThreshold;
+        // A low threshold under 17 becomes 0, so small tables never shrink. In the example above,
+        // 4 is replaced by 0.
+        if (loThreshold < 17u)
+        {
+            *(int*)((byte*)c + 28) = 0;
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dsu(char* str1, char* str2)
+    {
+        char* p1 = str1;
+        char* p2 = str2;
+        // The loop returns true only when both strings match up to a shared terminator. The first
+        // lower character in str1 exits the loop with false.
+        while (*p1 >= *p2)
+        {
+            if (*p1 > *p2)
+            {
+                return false;
+            }
+
+            if (*p1 == 0)
+            {
+                return true;
+            }
+
+            p1++;
+            p2++;
+        }
+
+        return false;
+    }
+
+    internal static unsafe uint dsv(char* str)
+    {
+        if (str == null)
+        {
+            bho(unchecked((int)0x80004005));
+        }
+
+        uint hash = 0u;
+        for (char* p = str; *p != 0; p++)
+        {
+            // This is a multiply-by-33 hash that wraps modulo 2^32. For "ab": 97*33+98 = 3299.
+            hash = hash * 33u + *p;
+        }
+
+        return hash;
+    }
+
+    internal static unsafe void dsw(std.vu* c)
+    {
+        uint vector = (uint)*(int*)c;
+        if (vector != 0u)
+        {
+            dsj((std.vn*)vector);
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dsx(ATL.vq.CPair* c)
+    {
+        egb((ATL.bm*)c);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dta(std.vv* c, SmjCCLItemInfo* e)
+    {
+        djy((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dtb(std.vv* c)
+    {
+        var last = (SmjCCLItemInfo*)*(int*)((byte*)c + 4);
+        var item = (SmjCCLItemInfo*)*(int*)c;
+        while (item != last)
+        {
+            djz(item);
+            item = (SmjCCLItemInfo*)((byte*)item + 40);
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dtf(std.vn* c, uint _Newcapacity)
+    {
+        SmjCCLItemInfo* data = dtk((std.vs*)c, _Newcapacity);
+        *(int*)c = (int)data;
+        *(int*)((byte*)c + 4) = (int)data;
+        *(int*)((byte*)c + 8) = (int)_Newcapacity * 40 + (int)data;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe uint dtg(std.vn* c, uint _Newsize)
+    {
+        // Capacity is counted in 40-byte elements, taken as end minus first divided by 40.
+        uint capacity = (uint)((*(int*)((byte*)c + 8) - *(int*)c) / 40);
+        uint maxSize = dth(c);
+        uint half = capacity >> 1;
+        // This is written as a subtraction so that capacity plus half cannot overflow. Near the
+        // limit the maximum is returned.
+        if (capacity > maxSize - half)
+        {
+            return maxSize;
+        }
+
+        // Growth is 1.5x. Capacity 10 gives 15, and a requested size of 20 wins over 15.
+        uint geometric = half + capacity;
+        if (geometric >= _Newsize)
+        {
+            return geometric;
+        }
+
+        return _Newsize;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe uint dth(std.vn* c)
+    {
+        // This is the largest count of 40-byte elements whose byte size fits in 32 bits: 2^32/40 ≈
+        // 107374182.
+        return 107374182u;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dti(std.vv* c, SmjCCLItemInfo* e)
+    {
+        djy((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dtj(std.vv* c, SmjCCLItemInfo* e)
+    {
+        eky((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
+    }
+
+    internal static unsafe SmjCCLItemInfo* dtk(std.vs* c, uint _Count)
+    {
+        // Counts above the 40-byte limit call bij, because the multiplication below would
+        // otherwise wrap.
+        if (_Count > 107374182u)
+        {
+            bij();
+        }
+
+        uint size = _Count * 40u;
+        void* memory;
+        // A zero count yields null without allocating. Requests of 4096 bytes or more go through
+        // bou, and smaller ones go through @new.
+        if (size == 0u)
+        {
+            memory = null;
+        }
+        else if (size >= 4096u)
+        {
+            memory = bou(size);
+        }
+        else
+        {
+            memory = @new(size);
+        }
+
+        return (SmjCCLItemInfo*)memory;
+    }
+
+    internal static unsafe CmjRemoteFileBaseUtilities* dtl(CmjRemoteFileBaseUtilities* c, CmjRemoteFileBaseUtilities* A_0)
+    {
+        return c;
+    }
+
+    internal static unsafe CmjRemoteFileBaseUtilities* ela(CmjRemoteFileBaseUtilities* c, CmjRemoteFileBaseUtilities* A_0)
+    {
+        return c;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dtm(ATL.bm* filename)
+    {
+        return RemoteFileUtils.IsSupportedByWebAppClient(new string(ege((ATL.bn*)filename)));
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dto(CmjWebDavUtilitiesBridge* c)
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dts(ATL.bm* address)
+    {
+        return WebDavUtilities.CanConnectToServer(new string(ege((ATL.bn*)address)));
+    }
+
+    internal static unsafe void dtv(CmjRemoteSocketHost* c)
+    {
+    }
+
+    internal static unsafe void dtw(CmjRemoteSocketHost* c, double totalMilliseconds)
+    {
+    }
+
+    internal static unsafe CmjRemoteSocketHost* dty(CmjRemoteSocketHost* c, CmjRemoteSocketHost* A_0)
+    {
+        return c;
+    }
+
+    internal static unsafe CmjRemoteSocketHost* elc(CmjRemoteSocketHost* c, CmjRemoteSocketHost* A_0)
+    {
+        return c;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dud(CmjRemoteSocketBridge* c)
+    {
+        // The client pointer at offset 92 may be zero. In that case the bridge reports not
+        // connected.
+        uint client = (uint)*(int*)((byte*)c + 92);
+        var flag = false;
+        if (client != 0u)
+        {
+            flag = ((RemoteSocketClient)bqi((fx*)(client + 4u))).Connected;
+        }
+
+        return flag;
+    }
+
+    internal static unsafe void due(CmjRemoteSocketBridge* c, CmjRemoteSocketHost* pHost)
+    {
+        *(int*)((byte*)c + 96) = (int)pHost;
+    }
+
+    internal static unsafe void dug(std.wd* c)
+    {
+        egb((ATL.bm*)c);
+    }
+
+    internal static unsafe void dun(CmjRemoteSocketBridge* c)
+    {
+        uint client = (uint)*(int*)((byte*)c + 92);
+        // With no client there is nothing to detach from.
+        if (client == 0u)
+        {
+            return;
+        }
+
+        var receivedHandler = (CmjRemoteSocketBridge*)((byte*)c + 4);
+        // An empty received-handler slot returns early. The other slots are then assumed to be set
+        // only together with it.
+        if (*(int*)receivedHandler == 0)
+        {
+            return;
+        }
+
+        var remoteSocketClient = (RemoteSocketClient)bqi((fx*)(client + 4u));
+        // Each handler is unsubscribed while its slot still holds the delegate, and only then is
+        // the slot reset. Resetting first would lose the delegate needed for removal.
+        remoteSocketClient.OnReceivedEvent -= (EventHandler)bqi((fx*)(*(int*)receivedHandler + 4));
+        bpm((std.dn*)receivedHandler, 0);
+        var errorHandler = (CmjRemoteSocketBridge*)((byte*)c + 8);
+        remoteSocketClient.OnError -= (EventHandler)bqi((fx*)(*(int*)errorHandler + 4));
+        bpm((std.dn*)errorHandler, 0);
+        var connectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 12);
+        remoteSocketClient.OnConnected -= (EventHandler)bqi((fx*)(*(int*)connectedHandler + 4));
+        bpm((std.dn*)connectedHandler, 0);
+        var disconnectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 16);
+        remoteSocketClient.OnDisconnected -= (EventHandler)bqi((fx*)(*(int*)disconnectedHandler + 4));
+        bpm((std.dn*)disconnectedHandler, 0);
+        var reconnectingHandler = (CmjRemoteSocketBridge*)((byte*)c + 20);
+        remoteSocketClient.OnReconnecting -= (EventHandler)bqi((fx*)(*(int*)reconnectingHandler + 4));
+        bpm((std.dn*)reconnectingHandler, 0);
+        var reconnectFailedHandler = (CmjRemoteSocketBridge*)((byte*)c + 24);
+        remoteSocketClient.OnReconnectFailed -= (EventHandler)bqi((fx*)(*(int*)reconnectFailedHandler + 4));
+        bpm((std.dn*)reconnectFailedHandler, 0);
+    }
+
+    internal static unsafe void duo(CmjRemoteSocketBridge* c)
+    {
+        // Handlers are detached while the client at offset 92 is still held. The client is
+        // released last, because dun reads it.
+        dun(c);
+        duv((std.wb*)((byte*)c + 28));
+        var client = (CmjRemoteSocketBridge*)((byte*)c + 92);
+        if (*(int*)client != 0)
+        {
+            bpm((std.dn*)client, 0);
+        }
+    }
+
+    internal static unsafe void dus(std.wh* c)
+    {
+        dva(c);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dut(std.wj* c)
+    {
+        dvb(c);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dvd(std.wb* c)
+    {
+        float maxLoadFactor = *(float*)c;
+        float size = (float)(double)(uint)(*(int*)((byte*)c + 8) + 1);
+        float bucketCount = (float)(double)(uint)*(int*)((byte*)c + 28);
+        // This returns true when one more element would push the load past the maximum. For
+        // example, max 1.0 with 8 elements in 8 buckets gives 9/8, which is true.
+        return maxLoadFactor < (double)size / bucketCount;
+    }
+
+    internal static unsafe std.wo* dve(std.wb* c, uint _Hashval, std.wo* _Insert_before, std.wo* _Newnode)
+    {
+        // The new node is spliced into the circular list before _Insert_before, and the size is
+        // incremented.
+        var prevSlot = (std.wo*)((byte*)_Insert_before + 4);
+        var prev = (std.wo*)*(int*)prevSlot;
+        *(int*)((byte*)c + 8) = *(int*)((byte*)c + 8) + 1;
+        *(int*)_Newnode = (int)_Insert_before;
+        *(int*)((byte*)_Newnode + 4) = (int)prev;
+        *(int*)prev = (int)_Newnode;
+        *(int*)prevSlot = (int)_Newnode;
+        var buckets = (std.vz*)*(int*)((byte*)c + 12);
+        // The bucket is picked by masking the hash with the mask at offset 24. Each bucket holds
+        // first and last node pointers, 8 bytes in all.
+        var bucket = (std.vz*)((byte*)buckets + (*(int*)((byte*)c + 24) & (int)_Hashval) * 8);
+        uint first = (uint)*(int*)bucket;
+        // A bucket whose first pointer equals the list head at offset 4 is empty, so the new node
+        // becomes both its first and last node.
+        if ((int)first == *(int*)((byte*)c + 4))
+        {
+            *(int*)bucket = (int)_Newnode;
+            *(int*)((byte*)bucket + 4) = (int)_Newnode;
+        }
+        else if (first == (uint)_Insert_before)
+        {
+            *(int*)bucket = (int)_Newnode;
+        }
+        else if ((uint)*(int*)((byte*)bucket + 4) == (uint)prev)
+        {
+            *(int*)((byte*)bucket + 4) = (int)_Newnode;
+        }
+
+        return _Newnode;
+    }
+
+    internal static unsafe std.wo* dvf(std.wb* c, std.wo* _Plist)
+    {
+        // The node's key is rehashed and the node is placed in its bucket before dvl handles it in
+        // the list.
+        uint hash = cbf((int*)((byte*)_Plist + 8));
+        dvp(c, _Plist, (uint)*(int*)((byte*)c + 24) & hash);
+        return dvl((std.wj*)((byte*)c + 4), _Plist);
+    }
+
+    internal static unsafe void dvh(std.wp* c)
+    {
+        uint node = (uint)*(int*)((byte*)c + 4);
+        if (node != 0u)
+        {
+            // Nodes are 20 bytes, and the same size is passed on delete.
+            delete((void*)node, 20u);
+        }
+    }
+
+    internal static unsafe uint dvm(std.wj* c)
+    {
+        // This is the largest count of 20-byte nodes whose byte size fits in 32 bits: 2^32/20 ≈
+        // 214748364.
+        return 214748364u;
+    }
+
+    internal static unsafe void dvr(std.wn* _Al, std.wo* _Ptr)
+    {
+        var value = (std.wi*)((byte*)_Ptr + 8);
+        dvq((std.wt*)((byte*)value + 4));
+        delete((void*)_Ptr, 20u);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe uint dvt(std.wh* c)
+    {
+        // This is the largest count of 4-byte bucket entries whose byte size fits in 32 bits.
+        return 1073741823u;
+    }
+
+    internal static unsafe void dvu(std.wb._Clear_guard* c)
+    {
+        uint target = (uint)*(int*)c;
+        if (target != 0u)
+        {
+            duv((std.wb*)target);
+        }
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe std.vz* dvv(std.wr* c, uint _Count)
+    {
+        // Counts over the limit call bij before the shift, which would otherwise wrap.
+        if (_Count > 1073741823u)
+        {
+            bij();
+        }
+
+        uint size = _Count << 2;
+        void* memory;
+        if (size == 0u)
+        {
+            memory = null;
+        }
+        else if (size >= 4096u)
+        {
+            memory = bou(size);
+        }
+        else
+        {
+            memory = @new(size);
+        }
+
+        return (std.vz*)memory;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe std.wo* dvw(std.wn* c, uint _Count)
+    {
+        // Counts over the node limit call bij before the multiplication by 20.
+        if (_Count > 214748364u)
+        {
+            bij();
+        }
+
+        uint size = _Count * 20u;
+        void* memory;
+        if (size == 0u)
+        {
+            memory = null;
+        }
+        else if (size >= 4096u)
+        {
+            memory = bou(size);
+        }
+        else
+        {
+            memory = @new(size);
+        }
+
+        return (std.wo*)memory;
+    }
+
+    internal static unsafe void dvx(std.wj* c)
+    {
+        // The sentinel links to itself in both directions, which represents an empty list.
+        std.wo* head = dvw((std.wn*)c, 1u);
+        *(int*)head = (int)head;
+        *(int*)((byte*)head + 4) = (int)head;
+        *(int*)c = (int)head;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe uint dvy(std.wb* c, uint _For_size)
+    {
+        float maxLoadFactor = *(float*)c;
+        // The bucket count needed for a size is ceil(size / max load). For example, 10 / 0.75 =
+        // 13.33, which becomes 14.
+        return (uint)(float)Math.Ceiling((float)((float)_For_size / (double)maxLoadFactor));
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dwa(std.wu* c)
+    {
+    }
+
+    internal static unsafe SmjConversionOptions* dwb(SmjConversionOptions* c)
+    {
+        *(sbyte*)c = 0;
+        return c;
+    }
+
+    internal static unsafe SmjConversionOptions* eld(SmjConversionOptions* c, SmjConversionOptions* A_0)
+    {
+        *(byte*)c = *(byte*)A_0;
+        return c;
+    }
+
+    internal static unsafe IConversionOptions ToIConversionOptions(SmjConversionOptions* options, ConversionFormat format)
+    {
+        IConversionOptions result = null;
+        // Only formats 0 and 1 produce options. Any other format returns null.
+        if ((int)format == 0 || (int)format == 1)
+        {
+            var rtfOptions = new RTFConversionOptions();
+            rtfOptions.RemoveFields = *(byte*)options != 0;
+            result = rtfOptions;
+        }
+
+        return result;
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe CmjFormatConverterBridge* dwd(CmjFormatConverterBridge* c, std.dn* spConverter)
+    {
+        bpk((std.dn*)c, spConverter);
+        return c;
+    }
+
+    internal static void dwf()
+    {
+        // This is fire-and-forget: the task's result and exceptions are not observed here.
+        Task.Run<bool>(new Func<bool>(dwg));
+    }
+
+    internal static void dwi()
+    {
+    }
+
+    internal static unsafe std.wx* dwl(std.wx* c, std.wx* _Right)
+    {
+        // This is a move: the source pointer is cleared, so only the destination owns the
+        // converter.
+        var converter = (CmjFormatConverterBridge*)*(int*)_Right;
+        *(int*)_Right = 0;
+        *(int*)c = (int)converter;
+        return c;
+    }
+
+    internal static unsafe void dwm(std.wx* c, CmjFormatConverterBridge* _Ptr)
+    {
+        // The new pointer is stored before the old object is destroyed, so the holder never points
+        // at a deleted object.
+        var previous = (CmjFormatConverterBridge*)*(int*)c;
+        *(int*)c = (int)_Ptr;
+        if (previous != null)
+        {
+            dwo(previous, 1u);
+        }
+    }
+
+    internal static unsafe void dwn(std.wx* c)
+    {
+        uint converter = (uint)*(int*)c;
+        if (converter != 0u)
+        {
+            dwo((CmjFormatConverterBridge*)converter, 1u);
+        }
+    }
+
+    internal static unsafe CmjGridReaderBridge.EmjFormat dwq(CmjGridReaderBridge* c)
+    {
+        return (CmjGridReaderBridge.EmjFormat)*(int*)((byte*)c + 8);
+    }
+
+    internal static unsafe void dwr(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+    {
+        dwr((CmjGridReaderBridge*)pHandlerData, pTaskHolder);
+    }
+
+    internal static unsafe CmjGridReaderBridge.SmjCreateOptions* dwt(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
+    {
+        *(int*)c = *(int*)src;
+        ega((ATL.bm*)((byte*)c + 4), (ATL.bm*)((byte*)src + 4));
+        ega((ATL.bm*)((byte*)c + 8), (ATL.bm*)((byte*)src + 8));
+        return c;
+    }
+
+    internal static unsafe CmjGridReaderBridge.SmjCreateOptions* elf(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
+    {
+        *(int*)c = *(int*)src;
+        ega((ATL.bm*)((byte*)c + 4), (ATL.bm*)((byte*)src + 4));
+        ega((ATL.bm*)((byte*)c + 8), (ATL.bm*)((byte*)src + 8));
+        return c;
+    }
+
+    internal static CmjGridReaderBridge.CmjSheet.EmjCellType dwy(GridValueType type)
+    {
+        int value = (int)type;
+        // Values outside 0..10 map to the enum default instead of an undefined cell type.
+        if (value < 0 || value > 10)
+        {
+            return default(CmjGridReaderBridge.CmjSheet.EmjCellType);
+        }
+
+        return (CmjGridReaderBridge.CmjSheet.EmjCellType)value;
+    }
+
+    internal static unsafe CmjGridReaderBridge.CmjSheet* dwz(CmjGridReaderBridge.CmjSheet* c, std.dn* spSheet)
+    {
+        bpk((std.dn*)c, spSheet);
+        return c;
+    }
+
+    internal static unsafe CmjGridReaderBridge.EmjFormat dxq(ATL.bm* path)
+    {
+        var format = CmjGridReaderBridge.EmjFormat.Unknown;
+        try
+        {
+            // Any exception, or a null format, leaves the result as Unknown.
+            ReadFormat? readFormat = ReadFactory.GetFormat(new string(ege((ATL.bn*)path)));
+            if (readFormat.HasValue)
+            {
+                // Only ReadFormat value 1 maps to Csv. Every other recognized value is treated as
+                // Excel.
+                format = (int)readFormat.Value == 1
+                    ? CmjGridReaderBridge.EmjFormat.Csv
+                    : CmjGridReaderBridge.EmjFormat.Excel;
+            }
+        }
+        catch (Exception)
+        {
+        }
+
+        return format;
+    }
+
+    internal static unsafe void dxv(std.xg* c)
+    {
+        dyt((std.xl*)c);
+    }
+
+    internal static unsafe std.xi* dxy(std.xi* c, std.xi* _Right)
+    {
+        // The source's sheet pointer is taken and then cleared, so ownership moves to the
+        // destination.
+        var sheet = (CmjGridReaderBridge.CmjSheet*)*(int*)_Right;
+        *(int*)_Right = 0;
+        *(int*)c = (int)sheet;
+        return c;
+    }
+
+    internal static unsafe void dyb(std.xl* c)
+    {
+        dyt(c);
+    }
+
+    internal static unsafe void dyd(std.xm* c)
+    {
+        dyv(c);
+    }
+
+    internal static unsafe void dye(std.xo* c)
+    {
+        dyw(c);
+    }
+
+    internal static unsafe void dyg(std.xp* c)
+    {
+        dzb(c);
+    }
+
+    internal static unsafe void dyh(std.xr* c)
+    {
+        dzc(c);
+    }
+
+    // ReSharper disable once IdentifierTypo
+    internal static unsafe void dyj(std.xi* c)
+    {
+        uint sheet = (uint)*(int*)c;
+        if (sheet != 0u)
+        {
+            dzg((CmjGridReaderBridge.CmjSheet*)sheet, 1u);
+        }
+    }
+
+    internal static unsafe ATL.bm* dym(std.jg* c, ATL.bm* e)
+    {
+        uint last = (uint)*(int*)((byte*)c + 4);
+        // Spare capacity lets the element be built in place. A full buffer goes to dzi.
+        if ((int)last != *(int*)((byte*)c + 8))
+        {
+            return dzh(c, e);
+        }
+
+        return dzi(c, last, e);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool dyx(std.xe* c)
+    {
+        float maxLoadFactor = *(float*)c;
+        float size = (float)(double)(uint)(*(int*)((byte*)c + 8) + 1);
+        float bucketCount = (float)(double)(uint)*(int*)((byte*)c + 28);
+        // This is the same load check as dvd: it returns true when one more element would exceed
+        // the maximum load factor.
+        return maxLoadFactor < (double)size / bucketCount;
+    }
+
+    internal static unsafe std.xz* dyy(std.xe* c, uint _Hashval, std.xz* _Insert_before, std.xz* _Newnode)
+    {
+        var prevSlot = (std.xz*)((byte*)_Insert_before + 4);
+        var prev = (std.xz*)*(int*)prevSlot;
+        *(int*)((byte*)c + 8) = *(int*)((byte*)c + 8) + 1;
+        *(int*)_Newnode = (int)_Insert_before;
+        *(int*)((byte*)_Newnode + 4) = (int)prev;
+        *(int*)prev = (int)_Newnode;
+        *(int*)prevSlot = (int)_Newnode;
+        var buckets = (std.wz*)*(int*)((byte*)c + 12);
+        var bucket = (std.wz*)((byte*)buckets + (*(int*)((byte*)c + 24) & (int)_Hashval) * 8);
+        uint first = (uint)*(int*)bucket;
+        // An empty bucket, one whose first pointer equals the list head, takes the new node as
+        // both its first and last node.
+        if ((int)first == *(int*)((byte*)c + 4))
+        {
+            *(int*)bucket = (int)_Newnode;
+            *(int*)((byte*)bucket + 4) = (int)_Newnode;
+        }
+        else if (first == (uint)_Insert_before)
+        {
+            *(int*)bucket = (int)_Newnode;
+        }
+        else if ((uint)*(int*)((byte*)bucket + 4) == (uint)prev)
+        {
+            *(int*)((byte*)bucket + 4) = (int)_Newnode;
+        }
+
+        return _Newnode;
+    }
+}

@@ -1,0 +1,1064 @@
+using Elnerex.UI.WPF;
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+using System.Threading.Tasks;
+
+internal partial class Module1
+{
+	/// <summary>
+	/// A failing HRESULT becomes an MFC exception. E_OUTOFMEMORY goes to the memory exception so
+	/// callers can catch it by type, and every other code becomes an OLE exception. This method
+	/// never returns normally.
+	/// </summary>
+	internal static void ThrowComError(int hr)
+	{
+		if (hr == -2147024882)
+		{
+			AfxThrowMemoryException();
+		}
+		AfxThrowOleException(hr);
+	}
+
+	/// <summary>
+	/// Registers the module-exit routine, so it runs once when the module unloads.
+	/// </summary>
+	internal unsafe static void RegisterAtExit()
+	{
+		_atexit_m((delegate*<void>)(&bhs));
+	}
+
+	internal unsafe static CmjAddInUi* CopyAddInUi(CmjAddInUi* self, CmjAddInUi* other)
+	{
+		return self;
+	}
+
+	internal unsafe static CmjAddInUi* AssignAddInUi(CmjAddInUi* self, CmjAddInUi* other)
+	{
+		return self;
+	}
+
+	/// <summary>
+	/// Converts the document colour scheme to the WPF appearance scheme. Default maps to Light, and
+	/// both Dark and White map to Dark. Any value not listed leaves ColorScheme.Default in place.
+	/// </summary>
+	internal static void SetUiColorScheme(EmjColorScheme colorScheme)
+	{
+		ColorScheme scheme = ColorScheme.Default;
+		switch (colorScheme)
+		{
+		case EmjColorScheme.MmDocumentColorSchemeDefault:
+			scheme = ColorScheme.Light;
+			break;
+		case EmjColorScheme.MmDocumentColorSchemeDark:
+		case EmjColorScheme.MmDocumentColorSchemeWhite:
+			scheme = ColorScheme.Dark;
+			break;
+		}
+		Appearence.ColorScheme = scheme;
+	}
+
+	/// <summary>
+	/// Hands the native host pointer to the UI host. Call this before any UI is shown, and pair it
+	/// with UninitializeUiHost.
+	/// </summary>
+	internal unsafe static void InitializeUiHost(ImjRemoteApplicationHost* pApplicationHost)
+	{
+		CmjApplicationUiHost.Initialize(pApplicationHost);
+	}
+
+	internal static void UninitializeUiHost()
+	{
+		CmjApplicationUiHost.Uninitialize();
+	}
+
+	internal unsafe static void DestroyObject(CObject* self)
+	{
+	}
+
+	internal unsafe static void SerializeObject(CObject* self, CArchive* archive)
+	{
+	}
+
+	internal unsafe static void FreeObject(void* pointer)
+	{
+		delete(pointer);
+	}
+
+	internal unsafe static void AssertValidObject(CObject* self)
+	{
+	}
+
+	internal unsafe static void DumpObject(CObject* self, CDumpContext* dumpContext)
+	{
+	}
+
+	[return: MarshalAs(UnmanagedType.U4)]
+	internal unsafe static uint HashString(std.cy* self, ATL.bm* value)
+	{
+		// Character count shifted left by one gives the byte count. For example, 5 characters give
+		// 10 bytes.
+		uint byteCount = (uint)(egd((ATL.bn*)value) << 1);
+		byte* bytes = (byte*)ege((ATL.bn*)value);
+		// 2166136261 is the FNV offset basis and 16777619 is the FNV prime. XOR comes before
+		// multiply, which makes this the 1a variant. Hashing an empty string returns the offset
+		// basis unchanged.
+		uint hash = 2166136261u;
+		for (uint index = 0u; index < byteCount; index++)
+		{
+			hash = (bytes[index] ^ hash) * 16777619u;
+		}
+		return hash;
+	}
+
+	internal unsafe static SmjZapTopicInfo* CopyZapTopicInfo(SmjZapTopicInfo* self, SmjZapTopicInfo* info)
+	{
+		bio(self, info);
+		return self;
+	}
+
+	internal unsafe static SmjCaptureItemInfo* CopyCaptureItemInfo(SmjCaptureItemInfo* self, SmjCaptureItemInfo* itemInfo)
+	{
+		biw(self, itemInfo);
+		return self;
+	}
+
+	/// <summary>
+	/// Copies the two strings at +4 and +8 and the flag byte at +12. Returns self so calls can be
+	/// chained the way an assignment operator is.
+	/// </summary>
+	internal unsafe static SmjCaptureDestinationInfo* CopyCaptureDestinationInfo(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
+	{
+		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)info + 4));
+		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)info + 8));
+		*(byte*)((nint)self + 12) = *(byte*)((nint)info + 12);
+		return self;
+	}
+
+	internal unsafe static void AssignCaptureDestinationInfo(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
+	{
+		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)info + 4));
+		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)info + 8));
+		*(byte*)((nint)self + 12) = *(byte*)((nint)info + 12);
+	}
+
+	internal unsafe static SmjRemoteMmLockInfo* CopyRemoteMmLockInfo(SmjRemoteMmLockInfo* self, SmjRemoteMmLockInfo* source)
+	{
+		AssignRemoteMmLockInfo(self, source);
+		return self;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsUnlocked(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockPending(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 1;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLocked(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 2;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockedBy(SmjRemoteMmLockInfo* self, ATL.bm* userId)
+	{
+		return *(int*)((nint)self + 20) == 2 && egf((ATL.bm*)((nint)self + 12), ege((ATL.bn*)userId)) == 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockUnavailable(SmjRemoteMmLockInfo* self)
+	{
+		switch (*(int*)((nint)self + 20))
+		{
+		case 3:
+		case 4:
+			return true;
+		default:
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockExpired(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 3;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockFailed(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 4 && *(int*)((nint)self + 28) != 5;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockFailedWithOtherReason(SmjRemoteMmLockInfo* self)
+	{
+		if (*(int*)((nint)self + 20) != 4)
+		{
+			return false;
+		}
+		switch (*(int*)((nint)self + 28))
+		{
+		case 4:
+		case 5:
+			return false;
+		default:
+			return true;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockFailedWithConflict(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 4 && *(int*)((nint)self + 28) == 4;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsLockFailedWithCancel(SmjRemoteMmLockInfo* self)
+	{
+		return *(int*)((nint)self + 20) == 4 && *(int*)((nint)self + 28) == 5;
+	}
+
+	/// <summary>
+	/// Copies the three strings first, then the four ints from +16 to +28. This includes both the
+	/// state at +20 and the reason at +28, so the state and reason queries give the same answers on
+	/// the copy.
+	/// </summary>
+	internal unsafe static void AssignRemoteMmLockInfo(SmjRemoteMmLockInfo* self, SmjRemoteMmLockInfo* source)
+	{
+		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)source + 8));
+		ega((ATL.bm*)((nint)self + 12), (ATL.bm*)((nint)source + 12));
+		*(int*)((nint)self + 16) = *(int*)((nint)source + 16);
+		*(int*)((nint)self + 20) = *(int*)((nint)source + 20);
+		*(int*)((nint)self + 24) = *(int*)((nint)source + 24);
+		*(int*)((nint)self + 28) = *(int*)((nint)source + 28);
+	}
+
+	internal unsafe static SmjRemoteMmLockRequest* CopyRemoteMmLockRequest(SmjRemoteMmLockRequest* self, SmjRemoteMmLockRequest* source)
+	{
+		AssignRemoteMmLockRequest(self, source);
+		return self;
+	}
+
+	internal unsafe static void AssignRemoteMmLockRequest(SmjRemoteMmLockRequest* self, SmjRemoteMmLockRequest* source)
+	{
+		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)source + 8));
+		ega((ATL.bm*)((nint)self + 12), (ATL.bm*)((nint)source + 12));
+		*(int*)((nint)self + 16) = *(int*)((nint)source + 16);
+	}
+
+	/// <summary>
+	/// Default product: the flag byte is cleared and the string at +4 is constructed empty.
+	/// </summary>
+	internal unsafe static SmjLicenseInfo.SmjProduct* InitProduct(SmjLicenseInfo.SmjProduct* self)
+	{
+		*(sbyte*)self = 0;
+		efy((ATL.bm*)((nint)self + 4));
+		return self;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool HasProduct(SmjLicenseInfo* self, ATL.bm* product)
+	{
+		return bmw((std.cz*)((nint)self + 20), product, null);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool TryGetProduct(SmjLicenseInfo* self, ATL.bm* product, SmjLicenseInfo.SmjProduct* pStatus)
+	{
+		return bmw((std.cz*)((nint)self + 20), product, pStatus);
+	}
+
+	internal unsafe static void DestroyProduct(SmjLicenseInfo.SmjProduct* self)
+	{
+		egb((ATL.bm*)((nint)self + 4));
+	}
+
+	internal unsafe static SmjLicenseInfo.SmjProduct* InitProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
+	{
+		*(byte*)self = *(byte*)source;
+		efy((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		return self;
+	}
+
+	internal unsafe static SmjLicenseInfo.SmjProduct* CopyProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
+	{
+		*(byte*)self = *(byte*)source;
+		efy((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		return self;
+	}
+
+	/// <summary>
+	/// Assignment goes through ega because the target string already exists. The Init overloads use
+	/// efy because they build a new string.
+	/// </summary>
+	internal unsafe static SmjLicenseInfo.SmjProduct* AssignProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
+	{
+		*(byte*)self = *(byte*)source;
+		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		return self;
+	}
+
+	internal unsafe static SmjLicenseInfo.SmjProduct* AssignProductImplicit(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
+	{
+		*(byte*)self = *(byte*)source;
+		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		return self;
+	}
+
+	internal unsafe static SmjCoeditResourceMetadataInfo* CopyCoeditResourceMetadataInfo(SmjCoeditResourceMetadataInfo* self, SmjCoeditResourceMetadataInfo* source)
+	{
+		bko(self, source);
+		return self;
+	}
+
+	internal unsafe static SmjRemoteMetadataInfo* CopyRemoteMetadataInfo(SmjRemoteMetadataInfo* self, SmjRemoteMetadataInfo* source)
+	{
+		*(int*)((nint)self + 4) = *(int*)((nint)source + 4);
+		return self;
+	}
+
+	internal unsafe static void AssignRemoteMetadataInfo(SmjRemoteMetadataInfo* self, SmjRemoteMetadataInfo* source)
+	{
+		*(int*)((nint)self + 4) = *(int*)((nint)source + 4);
+	}
+
+	internal unsafe static void DestroyRemoteMetadataInfo(SmjRemoteMetadataInfo* self)
+	{
+	}
+
+	internal unsafe static void DestroySetShowPromotionalContentStatusInfo(SmjSetShowPromotionalContentStatusInfo* self)
+	{
+	}
+
+	internal unsafe static ATL.bm* GetServerId(CmjDesktopServerBridge* self)
+	{
+		return (ATL.bm*)((nint)self + 4);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool HasAccessToken(CmjDesktopServerBridge* self)
+	{
+		// A token counts as present when the string at +112 is not empty. GetAccessToken returns
+		// that same string.
+		return !egc((ATL.bn*)((nint)self + 112));
+	}
+
+	internal unsafe static ATL.bm* GetAccessToken(CmjDesktopServerBridge* self)
+	{
+		return (ATL.bm*)((nint)self + 112);
+	}
+
+	internal unsafe static ATL.dd* GetAccessTokenInfo(CmjDesktopServerBridge* self)
+	{
+		return (ATL.dd*)((nint)self + 120);
+	}
+
+	internal unsafe static CmjCliObjectHolder* GetTaskHolder(CmjDesktopServerBridge* self)
+	{
+		return *(CmjCliObjectHolder**)((nint)self + 12);
+	}
+
+	/// <summary>
+	/// Each On* trampoline below has the signature the native event table expects. The handler data
+	/// it receives is the CmjDesktopServerBridge that registered it, and it forwards to the
+	/// overload of the same name with the arguments reordered.
+	/// </summary>
+	internal unsafe static void OnCheckFiles(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnCheckFiles((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnCheckFolderSecurity(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnCheckFolderSecurity((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnCheckMapSecurity(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnCheckMapSecurity((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnCheckMapInUse(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnCheckMapInUse((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnConfirmDeleteQuickAccessFolder(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnConfirmDeleteQuickAccessFolder((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnConfirmOverwriteMap(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnConfirmOverwriteMap((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnConfirmOverwriteFile(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnConfirmOverwriteFile((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnSelectFolder(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnSelectFolder((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnInsertLink(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnInsertLink((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnDeleteLink(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnDeleteLink((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnFollowLink(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnFollowLink((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnFixUpLink(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnFixUpLink((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnCheckLaunchUrl(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnCheckLaunchUrl((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnLaunchUrl(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnLaunchUrl((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnDisplayWarningDialogForURL(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnDisplayWarningDialogForURL((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnFollowingTopic(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnFollowingTopic((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnUnfollowingTopic(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnUnfollowingTopic((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnNotificationReplyTopicFollowing(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnNotificationReplyTopicFollowing((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnNotificationReplyTopicUnfollowing(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnNotificationReplyTopicUnfollowing((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnPublicationNotificationOptionsChanged(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnPublicationNotificationOptionsChanged((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnEmailUser(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnEmailUser((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnChatWithUser(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnChatWithUser((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnVideoCallWithUser(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnVideoCallWithUser((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnVoiceCallWithUser(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnVoiceCallWithUser((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnGetProductLicense(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnGetProductLicense((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnActivateForRemoteResource(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnActivateForRemoteResource((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnShowFeedback(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnShowFeedback((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnShowTaskSyncNotification(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnShowTaskSyncNotification((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnRequestRemoteMmLocking(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnRequestRemoteMmLocking((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnRegisterRemoteMmUnlocking(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnRegisterRemoteMmUnlocking((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnChangePicturePassword(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+	{
+		OnChangePicturePassword((CmjDesktopServerBridge*)pHandlerData, pTaskHolder);
+	}
+
+	internal unsafe static void OnShowGotoResource(CmjCliObjectHolder* pObjectHolder, CmjCliObjectHolder* pEventArgsHolder, void* pHandlerData)
+	{
+		OnShowGotoResource((CmjDesktopServerBridge*)pHandlerData, pObjectHolder, pEventArgsHolder);
+	}
+
+	internal unsafe static void DestroyEventBase(CmjEventBase* self)
+	{
+	}
+
+	internal unsafe static ImjRemoteApplicationHost* CopyRemoteApplicationHost(ImjRemoteApplicationHost* self, ImjRemoteApplicationHost* other)
+	{
+		return self;
+	}
+
+	internal unsafe static void DestroyContainer(std.dk* self)
+	{
+		bni(self);
+	}
+
+	internal unsafe static void DestroyContainer(std.dl* self)
+	{
+		FreeHeadNode(self);
+	}
+
+	internal unsafe static void DestroyContainer(std.dm* self)
+	{
+		bnn(self);
+	}
+
+	internal unsafe static void DestroyContainer(std.de* self)
+	{
+		bno(self);
+	}
+
+	/// <summary>
+	/// Starts with all three pointers null, so that if bng fails, the vector is left empty rather
+	/// than holding garbage.
+	/// </summary>
+	internal unsafe static std.de* CopyVector(std.de* self, std.de* other)
+	{
+		*(int*)self = 0;
+		*(int*)((nint)self + 4) = 0;
+		*(int*)((nint)self + 8) = 0;
+		std.de* last = (std.de*)((nint)other + 4);
+		// Elements are 16 bytes, so the byte span shifted right by 4 gives the element count. For
+		// example, a span of 48 bytes holds 3 elements.
+		bng(self, (uint)(*(int*)last - *(int*)other >> 4), (SmjCaptureDestinationInfo**)other, (SmjCaptureDestinationInfo**)last);
+		return self;
+	}
+
+	internal unsafe static void DestroyContainer(std.dp* self)
+	{
+		bnp(self);
+	}
+
+	internal unsafe static void DestroyContainer(std.dq* self)
+	{
+		bnq(self);
+	}
+
+	/// <summary>
+	/// Frees the list's nodes through bnx, then frees the 16-byte head node.
+	/// </summary>
+	internal unsafe static void FreeHeadNode(std.dl* self)
+	{
+		bnx((std.el*)self, *(std.ek**)self);
+		delete(*(void**)self, 16u);
+	}
+
+	internal unsafe static std.ec* InitCompare(std.ec* self)
+	{
+		*(float*)self = 0f;
+		return self;
+	}
+
+	/// <summary>
+	/// The head node's next and prev both point to itself, which is how an empty circular list is
+	/// represented. Every AllocateHeadNode overload follows the same pattern.
+	/// </summary>
+	internal unsafe static void AllocateHeadNode(std.dm* self)
+	{
+		std.ei* node = Allocate((std.em*)self, 1u);
+		*(std.ei**)node = node;
+		*(std.ei**)((nint)node + 4) = node;
+		*(std.ei**)self = node;
+	}
+
+	internal unsafe static std.eg* InitCompare(std.eg* self)
+	{
+		*(float*)self = 0f;
+		return self;
+	}
+
+	internal unsafe static void AllocateHeadNode(std.dr* self)
+	{
+		std.ep* node = Allocate((std.eq*)self, 1u);
+		*(std.ep**)node = node;
+		*(std.ep**)((nint)node + 4) = node;
+		*(std.ep**)self = node;
+	}
+
+	internal unsafe static std.ee* InitIterator(std.ee* self, std.ei* node, std.ej* list)
+	{
+		*(std.ei**)self = node;
+		return self;
+	}
+
+	/// <summary>
+	/// The limit 89478485 is 0xFFFFFFFF divided by 48. Any larger count would overflow count * 48
+	/// in 32 bits, so bij is raised instead. The other Allocate overloads use the same rule with
+	/// their own element size: 28, 4, 16 or 20 bytes.
+	/// </summary>
+	internal unsafe static std.ei* Allocate(std.em* self, uint count)
+	{
+		if (count > 89478485u)
+		{
+			bij();
+		}
+		uint byteCount = count * 48u;
+		void* buffer;
+		// Requests of 4096 bytes or more take the aligned path. Whatever frees these blocks must
+		// use the same size rule, because only aligned blocks hold the raw pointer just below the
+		// returned address.
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (std.ei*)buffer;
+	}
+
+	internal unsafe static void ReleaseBuffer(std.et* self)
+	{
+		uint buffer = (uint)(*(int*)self);
+		if (buffer != 0u)
+		{
+			bno(buffer);
+		}
+	}
+
+	internal unsafe static std.ep* Allocate(std.eq* self, uint count)
+	{
+		if (count > 153391689u)
+		{
+			bij();
+		}
+		uint byteCount = count * 28u;
+		void* buffer;
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (std.ep*)buffer;
+	}
+
+	internal unsafe static void EmplaceBack(std.ev* self, SmjCaptureDestinationInfo* value)
+	{
+		// Constructs the new element at the end pointer at +4, then advances that pointer by one
+		// 16-byte element. The caller must make sure capacity remains.
+		biz(*(SmjCaptureDestinationInfo**)((nint)self + 4), value);
+		*(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 16;
+	}
+
+	internal unsafe static void DeallocateNode(std.em* allocator, std.ei* node)
+	{
+		// Destroys the value stored at +8 in the node, then frees the whole 48-byte node.
+		bpc((std.eb*)((nint)node + 8));
+		delete((void*)node, 48u);
+	}
+
+	internal unsafe static std.ct* Allocate(std.es* self, uint count)
+	{
+		if (count > 1073741823u)
+		{
+			bij();
+		}
+		uint byteCount = count << 2;
+		void* buffer;
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (std.ct*)buffer;
+	}
+
+	internal unsafe static void AllocateHeadNode(std.dl* self)
+	{
+		std.ek* node = Allocate((std.el*)self, 1u);
+		*(std.ek**)node = node;
+		*(std.ek**)((nint)node + 4) = node;
+		*(std.ek**)self = node;
+	}
+
+	/// <summary>
+	/// Sets first, last and end. last equals first, so the vector holds no elements, and end lies
+	/// newCapacity * 16 bytes past first.
+	/// </summary>
+	internal unsafe static void ReserveCapacity(std.de* self, uint newCapacity)
+	{
+		SmjCaptureDestinationInfo* buffer = Allocate((std.ea*)self, newCapacity);
+		*(SmjCaptureDestinationInfo**)self = buffer;
+		*(SmjCaptureDestinationInfo**)((nint)self + 4) = buffer;
+		*(SmjCaptureDestinationInfo**)((nint)self + 8) = (SmjCaptureDestinationInfo*)((nint)buffer + (nint)newCapacity * 16);
+	}
+
+	/// <summary>
+	/// 268435455 is 0xFFFFFFFF divided by 16, the 16-byte element size. This matches the limit in
+	/// Allocate(std.ea*).
+	/// </summary>
+	internal unsafe static uint GetMaxSize(std.de* self)
+	{
+		return 268435455u;
+	}
+
+	internal unsafe static std.cu* Allocate(std.eu* self, uint count)
+	{
+		if (count > 1073741823u)
+		{
+			bij();
+		}
+		uint byteCount = count << 2;
+		void* buffer;
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (std.cu*)buffer;
+	}
+
+	internal unsafe static void AllocateHeadNode(std.dq* self)
+	{
+		std.en* node = Allocate((std.eo*)self, 1u);
+		*(std.en**)node = node;
+		*(std.en**)((nint)node + 4) = node;
+		*(std.en**)self = node;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool CompareKeys(std.eg* self, ATL.bm* key1, ATL.bm* key2)
+	{
+		return egf(key1, ege((ATL.bn*)key2)) != 0;
+	}
+
+	/// <summary>
+	/// Over-allocates by 35 bytes: up to 31 bytes of padding for 32-byte alignment, plus 4 bytes to
+	/// store the raw pointer. For example, raw 0x1004 becomes 0x1027 after adding 35, which masks
+	/// down to 0x1020. The raw pointer 0x1004 is then stored at 0x101C.
+	/// </summary>
+	internal unsafe static void* AllocateAligned(uint byteCount)
+	{
+		uint totalBytes = byteCount + 35u;
+		// If adding 35 wraps past the top of the 32-bit range, the total becomes smaller than the
+		// request. bij is raised in that case.
+		if (totalBytes <= byteCount)
+		{
+			bij();
+		}
+		void* raw = @new(totalBytes);
+		if (raw == null)
+		{
+			_invoke_watson(null, null, null, 0u, UIntPtr.Zero);
+		}
+		// The result is always at least 4 bytes past raw and at most 35 bytes past it, so both the
+		// stored pointer and byteCount fit inside the block.
+		void* aligned = (void*)(((nint)raw + 35) & ~(nint)31);
+		*(int*)((nint)aligned - 4) = (int)(nint)raw;
+		return aligned;
+	}
+
+	internal unsafe static void DestroyAllocator(std.fb* self)
+	{
+	}
+
+	internal unsafe static void DestroyAllocator(std.fa* self)
+	{
+	}
+
+	internal unsafe static std.ek* Allocate(std.el* self, uint count)
+	{
+		if (count > 268435455u)
+		{
+			bij();
+		}
+		uint byteCount = count * 16u;
+		void* buffer;
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (std.ek*)buffer;
+	}
+
+	internal unsafe static std.en* Allocate(std.eo* self, uint count)
+	{
+		if (count > 214748364u)
+		{
+			bij();
+		}
+		uint byteCount = count * 20u;
+		void* buffer;
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (std.en*)buffer;
+	}
+
+	internal unsafe static void DestroyValue(std.ef* self)
+	{
+		bpc((std.eb*)self);
+	}
+
+	internal unsafe static void DestroyValue(std.eb* self)
+	{
+		bpc(self);
+	}
+
+	internal unsafe static SmjCaptureDestinationInfo* Allocate(std.ea* self, uint count)
+	{
+		if (count > 268435455u)
+		{
+			bij();
+		}
+		uint byteCount = count * 16u;
+		void* buffer;
+		if (byteCount == 0u)
+		{
+			buffer = null;
+		}
+		else if (byteCount >= 4096u)
+		{
+			buffer = AllocateAligned(byteCount);
+		}
+		else
+		{
+			buffer = @new(byteCount);
+		}
+		return (SmjCaptureDestinationInfo*)buffer;
+	}
+
+	internal unsafe static CmjClientLogManager* CopyClientLogManager(CmjClientLogManager* self, CmjClientLogManager* other)
+	{
+		return self;
+	}
+
+	internal unsafe static CmjClientLogManager* AssignClientLogManager(CmjClientLogManager* self, CmjClientLogManager* other)
+	{
+		return self;
+	}
+
+	internal unsafe static CmjCliObjectBridge* MoveConstructBridge(CmjCliObjectBridge* self, std.dn* source)
+	{
+		// Move semantics: the source gives up its holder pointer, which is set to null, before the
+		// bridge takes ownership. Only one object owns the holder at any time.
+		CmjCliObjectHolder* holder = *(CmjCliObjectHolder**)source;
+		*(CmjCliObjectHolder**)source = null;
+		bpm((std.dn*)((nint)self + 4), holder);
+		return self;
+	}
+
+	internal unsafe static std.dn* MoveHolder(std.dn* self, std.dn* other)
+	{
+		CmjCliObjectHolder* holder = *(CmjCliObjectHolder**)other;
+		*(CmjCliObjectHolder**)other = null;
+		*(CmjCliObjectHolder**)self = holder;
+		return self;
+	}
+
+	/// <summary>
+	/// The flag at +8 marks that the holder owns its target. The flag is cleared before Dispose, so
+	/// a repeated reset cannot dispose the same object twice. The target is cleared in every case.
+	/// </summary>
+	internal unsafe static void ResetHolder(CmjCliObjectHolder* self)
+	{
+		if (*(byte*)((nint)self + 8) != 0)
+		{
+			*(sbyte*)((nint)self + 8) = 0;
+			IDisposable disposable = GetObjectTarget((fx*)((nint)self + 4)) as IDisposable;
+			if (disposable != null)
+			{
+				disposable.Dispose();
+			}
+		}
+		SetObjectTarget((fx*)((nint)self + 4), null);
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static CancellationTokenSource GetCancellationSource(fv* self)
+	{
+		// The int at self is the IntPtr form of a GCHandle created elsewhere. GCHandle.FromIntPtr
+		// throws on zero, so these accessors must not be used after the matching Free*.
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		return (CancellationTokenSource)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static CancellationTokenSource GetCancellationSourceConst(fv* self)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		return (CancellationTokenSource)handle.Target;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fv* SetCancellationSource(fv* self, CancellationTokenSource t)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		// Setting the target keeps the same handle slot, so native code holding this struct sees
+		// the new object without any pointer change.
+		handle.Target = t;
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void FreeCancellationSource(fv* self)
+	{
+		// Freeing releases the managed object to the collector. The stored value is set to 0 so
+		// that a second access fails instead of using a freed handle.
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		handle.Free();
+		*(int*)self = 0;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static Task GetTask(fw* self)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		return (Task)handle.Target;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static Task GetTaskConst(fw* self)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		return (Task)handle.Target;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fw* SetTask(fw* self, Task t)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		handle.Target = t;
+		return self;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void FreeTask(fw* self)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		handle.Free();
+		*(int*)self = 0;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static object GetObjectTarget(fx* self)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		return handle.Target;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static fx* SetObjectTarget(fx* self, object t)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		handle.Target = t;
+		return self;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static void FreeObjectTarget(fx* self)
+	{
+		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
+		handle.Free();
+		*(int*)self = 0;
+	}
+
+	internal unsafe static void DestroyCliUtilities(CmjCliUtilities* self)
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace vc.cppcli.attributes.ax
+{
+    /// <summary>
+    /// AllowMultiple lets one assembly declare several inline namespaces.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    class CppInlineNamespaceAttribute : Attribute
+    {
+        public CppInlineNamespaceAttribute(string name)
+        {
+        }
+    }
+}
