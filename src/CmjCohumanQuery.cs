@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
-using Elnerex.Wildcat.RestClient.ApiV1;
 
 /// <summary>
 /// Opaque native layout whose 360-byte size must match the native type.

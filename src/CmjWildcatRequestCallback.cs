@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Elnerex.Wildcat.RestClient;
-using Elnerex.Wildcat.Onyx;
 using System.Net.Http;
 using Elnerex.IO;
 
@@ -55,9 +54,38 @@ public class CmjWildcatRequestCallback : RestRequestCallbacks
     {
     }
 
+    /// <summary>
+    /// Records the HTTP status of the failed request and the REST error it maps to.
+    /// </summary>
+    public override void OnRequestFailed(IRestRequestError errorInfo, [MarshalAs(UnmanagedType.U1)]Boolean willRetry)
+    {
+        m_httpStatusCode = errorInfo.StatusCode;
+        m_restError = GetError(m_httpStatusCode);
+    }
+
     public void SetErrorInternal(EmjWildcatRestError restError)
     {
         m_restError = restError;
+    }
+
+    /// <summary>
+    /// Gives the callback its request id and registers it in the module's callback registry.
+    /// </summary>
+    private unsafe void Initialize()
+    {
+        m_pRequestId = (CmjWildcatId*)Module1.@new(24u);
+        if (Module1.s_pCallbackRegistry != null)
+        {
+            Module1.RegisterCallback(Module1.s_pCallbackRegistry, this);
+        }
+    }
+
+    /// <summary>
+    /// Marks the callback finished.
+    /// </summary>
+    protected void OnAfterSendRequest()
+    {
+        m_isFinished = true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -72,16 +100,16 @@ public class CmjWildcatRequestCallback : RestRequestCallbacks
     /// </summary>
     protected unsafe void PerformCleanup()
     {
-        if (NativeModule.s_pCallbackRegistry != null)
+        if (Module1.s_pCallbackRegistry != null)
         {
-            NativeModule.UnregisterCallback(NativeModule.s_pCallbackRegistry, this);
+            Module1.UnregisterCallback(Module1.s_pCallbackRegistry, this);
         }
         {
             CmjWildcatId* tempObj__pRequestId = m_pRequestId;
             if (null != tempObj__pRequestId)
             {
                 // The 24-byte size passed to delete must match how the request id was allocated.
-                NativeModule.delete(tempObj__pRequestId, 24UL);
+                Module1.delete(tempObj__pRequestId, 24UL);
             }
         }
         m_pRequestId = null;

@@ -1,7 +1,6 @@
 using Elnerex.Wildcat.RestClient.Wildcat;
 using Elnerex.Wildcat.RestClient;
 using Elnerex.Wildcat.Network;
-using Elnerex.Wildcat.Threading;
 
 /// <summary>
 /// Sends client and network notifications on to a native REST client it does not own.

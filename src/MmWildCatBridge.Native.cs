@@ -196,6 +196,18 @@ internal partial class Module1 {
     return GetBridgeRuntimeClass();
   }
 
+  private static readonly unsafe CRuntimeClass* s_pBridgeRuntimeClass = CreateBridgeRuntimeClass();
+
+  private static unsafe CRuntimeClass* CreateBridgeRuntimeClass() {
+    CRuntimeClass* runtimeClass = (CRuntimeClass*)@new((uint)sizeof(CRuntimeClass));
+    runtimeClass->m_nObjectSize = sizeof(CmjRemoteFileBridge);
+    return runtimeClass;
+  }
+
+  internal static unsafe CRuntimeClass* GetBridgeRuntimeClass() {
+    return s_pBridgeRuntimeClass;
+  }
+
   /// <summary>
   /// Indicates if a remote place is attached.
   /// </summary>
@@ -302,6 +314,46 @@ internal partial class Module1 {
 
   internal static unsafe void OnDownloadCompleted(CmjRemoteFileBridge* bridge, CmjCliObjectHolder* taskHolder) {
     RaiseTaskEvent(taskHolder, EmjEventId.DownloadCompleted, &bridge->EventHandlers, &bridge->EventContexts);
+  }
+
+  internal static unsafe void OnTaskStarted(CmjRemoteFileBridge* bridge, CmjCliObjectHolder* taskHolder) {
+    RaiseTaskEvent(taskHolder, EmjEventId.TaskStarted, &bridge->EventHandlers, &bridge->EventContexts);
+  }
+
+  internal static unsafe void OnTaskProgress(CmjRemoteFileBridge* bridge, CmjCliObjectHolder* taskHolder) {
+    RaiseTaskEvent(taskHolder, EmjEventId.TaskProgress, &bridge->EventHandlers, &bridge->EventContexts);
+  }
+
+  internal static unsafe void OnTaskCompleted(CmjRemoteFileBridge* bridge, CmjCliObjectHolder* taskHolder) {
+    RaiseTaskEvent(taskHolder, EmjEventId.TaskCompleted, &bridge->EventHandlers, &bridge->EventContexts);
+  }
+
+  internal static unsafe void OnTaskFailed(CmjRemoteFileBridge* bridge, CmjCliObjectHolder* taskHolder) {
+    RaiseTaskEvent(taskHolder, EmjEventId.TaskFailed, &bridge->EventHandlers, &bridge->EventContexts);
+  }
+
+  /// <summary>
+  /// The handler gets the event args holder.
+  /// </summary>
+  internal static unsafe void OnTaskEvent(CmjRemoteFileBridge* bridge, CmjCliObjectHolder* objectHolder, CmjCliObjectHolder* eventArgsHolder) {
+    RaiseTaskEvent(eventArgsHolder, EmjEventId.TaskEvent, &bridge->EventHandlers, &bridge->EventContexts);
+  }
+
+  /// <summary>
+  /// Calls the handler that the host registered for the event with the task holder and the
+  /// handler's context, and says whether there was one.
+  /// </summary>
+  internal static unsafe bool TryRaiseTaskEvent(CmjCliObjectHolder* task, EmjEventId eventId, SmjEventTable* handlers, SmjEventTable* contexts) {
+    var handler = (delegate*<CmjCliObjectHolder*, void*, void>)(void*)handlers->Entries[(int)eventId];
+    if (handler == null) {
+      return false;
+    }
+    handler(task, (void*)contexts->Entries[(int)eventId]);
+    return true;
+  }
+
+  internal static unsafe void RaiseTaskEvent(CmjCliObjectHolder* task, EmjEventId eventId, SmjEventTable* handlers, SmjEventTable* contexts) {
+    TryRaiseTaskEvent(task, eventId, handlers, contexts);
   }
 
   /// <summary>
@@ -515,6 +567,15 @@ internal partial class Module1 {
     return true;
   }
 
+  /// <summary>
+  /// Creates the cloud place.
+  /// </summary>
+  internal static unsafe CmjCliObjectHolder* CreateCloudPlace(CmjMindManagerCloudFileBridge* bridge) {
+    MindManagerCloudPlace place = new MindManagerCloudPlace(ToManaged(&bridge->UserName), ToManaged(&bridge->AccountId));
+    place.Host = new CmjRemoteFileClientHost(bridge->Base.Host);
+    return HoldPlace(place);
+  }
+
   internal static unsafe bool CloudIsConfigured(CmjMindManagerCloudFileBridge* bridge) {
     // True unless both the user name and the account id are empty. Either one alone is enough.
     return !(IsEmptyString((ATL.CSimpleStringW*)&bridge->UserName) && IsEmptyString((ATL.CSimpleStringW*)&bridge->AccountId));
@@ -565,10 +626,14 @@ internal partial class Module1 {
     return new string(GetStringBuffer((ATL.CSimpleStringW*)value));
   }
 
+  internal static unsafe CmjCliObjectHolder* GetPlaceHolder(CmjRemoteFileBridge* bridge) {
+    return bridge->PlaceHolder;
+  }
+
   private static unsafe object GetPlace(CmjRemoteFileBridge* bridge) {
     // Unwraps the managed object kept in the bridge's place holder. A bridge without a place must
     // not reach this.
-    return GetManagedObject(&GetPlaceHolder(bridge)->Root);
+    return GetObjectTarget(&GetPlaceHolder(bridge)->Root);
   }
 
   /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,7 +14,7 @@ internal partial class Module1
 {
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drj(CmjOneDriveFileBridge* c, ATL.bm* driveId, ATL.bm* itemId, ATL.bm* destPath, std.vo* cancelFlag)
+    internal static unsafe bool drj(CmjOneDriveFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
         // A zero in the word at offset 4 ends the call with false before any managed object is
         // looked up or cast, so the download is only started when that slot is set.
@@ -24,13 +25,13 @@ internal partial class Module1
 
         try
         {
-            var place = (OneDrivePlace)bqi((fx*)((byte*)dpn((CmjRemoteFileBridge*)c) + 4));
+            var place = (OneDrivePlace)GetObjectTarget((fx*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
             CancellationTokenSource ctSource = new CancellationTokenSource();
             CancellationToken ctToken = ctSource.Token;
-            var task = place.DownloadCCLFileAsync(new string(ege((ATL.bn*)driveId)), new string(ege((ATL.bn*)itemId)), new string(ege((ATL.bn*)destPath)), ctToken);
-            // Result is read only after drb reports true. On false the call returns at once and
+            var task = place.DownloadCCLFileAsync(new string(GetStringBuffer((ATL.CSimpleStringW*)driveId)), new string(GetStringBuffer((ATL.CSimpleStringW*)itemId)), new string(GetStringBuffer((ATL.CSimpleStringW*)destPath)), ctToken);
+            // Result is read only after WaitForTask reports true. On false the call returns at once and
             // the task is left without its result being read.
-            if (!drb(task, ctSource, cancelFlag, 50))
+            if (!WaitForTask(task, ctSource, cancelFlag, 50))
             {
                 return false;
             }
@@ -49,7 +50,7 @@ internal partial class Module1
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drm(CmjSharePointFileBridge* c, ATL.bm* driveId, ATL.bm* itemId, ATL.bm* destPath, std.vo* cancelFlag)
+    internal static unsafe bool drm(CmjSharePointFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
         // This has the same guard as the OneDrive path. A zero at offset 4 returns false before
         // the SharePoint place is resolved.
@@ -60,13 +61,13 @@ internal partial class Module1
 
         try
         {
-            var place = (SharePointPlace)bqi((fx*)((byte*)dpn((CmjRemoteFileBridge*)c) + 4));
+            var place = (SharePointPlace)GetObjectTarget((fx*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
             CancellationTokenSource ctSource = new CancellationTokenSource();
             CancellationToken ctToken = ctSource.Token;
-            var task = place.DownloadCCLFileAsync(new string(ege((ATL.bn*)driveId)), new string(ege((ATL.bn*)itemId)), new string(ege((ATL.bn*)destPath)), ctToken);
-            // This keeps the same rule as the OneDrive path: a false from drb returns false
+            var task = place.DownloadCCLFileAsync(new string(GetStringBuffer((ATL.CSimpleStringW*)driveId)), new string(GetStringBuffer((ATL.CSimpleStringW*)itemId)), new string(GetStringBuffer((ATL.CSimpleStringW*)destPath)), ctToken);
+            // This keeps the same rule as the OneDrive path: a false from WaitForTask returns false
             // without reading task.Result.
-            if (!drb(task, ctSource, cancelFlag, 50))
+            if (!WaitForTask(task, ctSource, cancelFlag, 50))
             {
                 return false;
             }
@@ -82,7 +83,7 @@ internal partial class Module1
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drp(CmjMindManagerCloudFileBridge* c, ATL.bm* driveId, ATL.bm* itemId, ATL.bm* destPath, std.vo* cancelFlag)
+    internal static unsafe bool drp(CmjMindManagerCloudFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
         // This has the same guard as the other download bridges. Without it the cast below could
         // run on an unset slot.
@@ -93,12 +94,12 @@ internal partial class Module1
 
         try
         {
-            var place = (MindManagerCloudPlace)bqi((fx*)((byte*)dpn((CmjRemoteFileBridge*)c) + 4));
+            var place = (MindManagerCloudPlace)GetObjectTarget((fx*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
             CancellationTokenSource ctSource = new CancellationTokenSource();
             CancellationToken ctToken = ctSource.Token;
-            var task = place.DownloadCCLFileAsync(new string(ege((ATL.bn*)driveId)), new string(ege((ATL.bn*)itemId)), new string(ege((ATL.bn*)destPath)), ctToken);
-            // A false from drb returns false here too. Result is only read after drb succeeds.
-            if (!drb(task, ctSource, cancelFlag, 50))
+            var task = place.DownloadCCLFileAsync(new string(GetStringBuffer((ATL.CSimpleStringW*)driveId)), new string(GetStringBuffer((ATL.CSimpleStringW*)itemId)), new string(GetStringBuffer((ATL.CSimpleStringW*)destPath)), ctToken);
+            // A false from WaitForTask returns false here too. Result is only read after WaitForTask succeeds.
+            if (!WaitForTask(task, ctSource, cancelFlag, 50))
             {
                 return false;
             }
@@ -140,7 +141,7 @@ internal partial class Module1
         uint position = (uint)*(int*)pos;
         if (position == 0u)
         {
-            bho(unchecked((int)0x80004005));
+            ThrowComError(unchecked((int)0x80004005));
         }
 
         var pNode = (ATL.vq.CNode*)position;
@@ -224,7 +225,7 @@ internal partial class Module1
     {
         // The element is copy-constructed into the slot at last, and then last moves by one
         // 40-byte element. The returned pointer is the new element.
-        djy((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         int last = *(int*)((byte*)c + 4);
         *(int*)((byte*)c + 4) = last + 40;
         return (SmjCCLItemInfo*)last;
@@ -236,12 +237,12 @@ internal partial class Module1
         // A null node raises E_FAIL before anything is destroyed or unlinked.
         if (pNode == null)
         {
-            bho(unchecked((int)0x80004005));
+            ThrowComError(unchecked((int)0x80004005));
         }
 
         // The node's contents are destroyed, and the node is then pushed onto the free list at
         // offset 44 for reuse instead of being freed.
-        egb((ATL.bm*)pNode);
+        egb((ATL.CStringW*)pNode);
         *(int*)((byte*)pNode + 8) = *(int*)((byte*)c + 44);
         *(int*)((byte*)c + 44) = (int)pNode;
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) - 1;
@@ -332,7 +333,7 @@ internal partial class Module1
     {
         if (str == null)
         {
-            bho(unchecked((int)0x80004005));
+            ThrowComError(unchecked((int)0x80004005));
         }
 
         uint hash = 0u;
@@ -357,13 +358,13 @@ internal partial class Module1
     // ReSharper disable once IdentifierTypo
     internal static unsafe void dsx(ATL.vq.CPair* c)
     {
-        egb((ATL.bm*)c);
+        egb((ATL.CStringW*)c);
     }
 
     // ReSharper disable once IdentifierTypo
     internal static unsafe void dta(std.vv* c, SmjCCLItemInfo* e)
     {
-        djy((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
@@ -423,7 +424,7 @@ internal partial class Module1
     // ReSharper disable once IdentifierTypo
     internal static unsafe void dti(std.vv* c, SmjCCLItemInfo* e)
     {
-        djy((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
@@ -446,14 +447,14 @@ internal partial class Module1
         uint size = _Count * 40u;
         void* memory;
         // A zero count yields null without allocating. Requests of 4096 bytes or more go through
-        // bou, and smaller ones go through @new.
+        // AllocateAligned, and smaller ones go through @new.
         if (size == 0u)
         {
             memory = null;
         }
         else if (size >= 4096u)
         {
-            memory = bou(size);
+            memory = AllocateAligned(size);
         }
         else
         {
@@ -475,9 +476,9 @@ internal partial class Module1
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dtm(ATL.bm* filename)
+    internal static unsafe bool dtm(ATL.CStringW* filename)
     {
-        return RemoteFileUtils.IsSupportedByWebAppClient(new string(ege((ATL.bn*)filename)));
+        return RemoteFileUtils.IsSupportedByWebAppClient(new string(GetStringBuffer((ATL.CSimpleStringW*)filename)));
     }
 
     // ReSharper disable once IdentifierTypo
@@ -486,9 +487,9 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dts(ATL.bm* address)
+    internal static unsafe bool dts(ATL.CStringW* address)
     {
-        return WebDavUtilities.CanConnectToServer(new string(ege((ATL.bn*)address)));
+        return WebDavUtilities.CanConnectToServer(new string(GetStringBuffer((ATL.CSimpleStringW*)address)));
     }
 
     internal static unsafe void dtv(CmjRemoteSocketHost* c)
@@ -518,7 +519,7 @@ internal partial class Module1
         var flag = false;
         if (client != 0u)
         {
-            flag = ((RemoteSocketClient)bqi((fx*)(client + 4u))).Connected;
+            flag = ((RemoteSocketClient)GetObjectTarget((fx*)(client + 4u))).Connected;
         }
 
         return flag;
@@ -531,7 +532,7 @@ internal partial class Module1
 
     internal static unsafe void dug(std.wd* c)
     {
-        egb((ATL.bm*)c);
+        egb((ATL.CStringW*)c);
     }
 
     internal static unsafe void dun(CmjRemoteSocketBridge* c)
@@ -551,25 +552,25 @@ internal partial class Module1
             return;
         }
 
-        var remoteSocketClient = (RemoteSocketClient)bqi((fx*)(client + 4u));
+        var remoteSocketClient = (RemoteSocketClient)GetObjectTarget((fx*)(client + 4u));
         // Each handler is unsubscribed while its slot still holds the delegate, and only then is
         // the slot reset. Resetting first would lose the delegate needed for removal.
-        remoteSocketClient.OnReceivedEvent -= (EventHandler)bqi((fx*)(*(int*)receivedHandler + 4));
+        remoteSocketClient.OnReceivedEvent -= (EventHandler)GetObjectTarget((fx*)(*(int*)receivedHandler + 4));
         bpm((std.dn*)receivedHandler, 0);
         var errorHandler = (CmjRemoteSocketBridge*)((byte*)c + 8);
-        remoteSocketClient.OnError -= (EventHandler)bqi((fx*)(*(int*)errorHandler + 4));
+        remoteSocketClient.OnError -= (EventHandler)GetObjectTarget((fx*)(*(int*)errorHandler + 4));
         bpm((std.dn*)errorHandler, 0);
         var connectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 12);
-        remoteSocketClient.OnConnected -= (EventHandler)bqi((fx*)(*(int*)connectedHandler + 4));
+        remoteSocketClient.OnConnected -= (EventHandler)GetObjectTarget((fx*)(*(int*)connectedHandler + 4));
         bpm((std.dn*)connectedHandler, 0);
         var disconnectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 16);
-        remoteSocketClient.OnDisconnected -= (EventHandler)bqi((fx*)(*(int*)disconnectedHandler + 4));
+        remoteSocketClient.OnDisconnected -= (EventHandler)GetObjectTarget((fx*)(*(int*)disconnectedHandler + 4));
         bpm((std.dn*)disconnectedHandler, 0);
         var reconnectingHandler = (CmjRemoteSocketBridge*)((byte*)c + 20);
-        remoteSocketClient.OnReconnecting -= (EventHandler)bqi((fx*)(*(int*)reconnectingHandler + 4));
+        remoteSocketClient.OnReconnecting -= (EventHandler)GetObjectTarget((fx*)(*(int*)reconnectingHandler + 4));
         bpm((std.dn*)reconnectingHandler, 0);
         var reconnectFailedHandler = (CmjRemoteSocketBridge*)((byte*)c + 24);
-        remoteSocketClient.OnReconnectFailed -= (EventHandler)bqi((fx*)(*(int*)reconnectFailedHandler + 4));
+        remoteSocketClient.OnReconnectFailed -= (EventHandler)GetObjectTarget((fx*)(*(int*)reconnectFailedHandler + 4));
         bpm((std.dn*)reconnectFailedHandler, 0);
     }
 
@@ -710,7 +711,7 @@ internal partial class Module1
         }
         else if (size >= 4096u)
         {
-            memory = bou(size);
+            memory = AllocateAligned(size);
         }
         else
         {
@@ -737,7 +738,7 @@ internal partial class Module1
         }
         else if (size >= 4096u)
         {
-            memory = bou(size);
+            memory = AllocateAligned(size);
         }
         else
         {
@@ -799,7 +800,7 @@ internal partial class Module1
     // ReSharper disable once IdentifierTypo
     internal static unsafe CmjFormatConverterBridge* dwd(CmjFormatConverterBridge* c, std.dn* spConverter)
     {
-        bpk((std.dn*)c, spConverter);
+        MoveHolder((std.dn*)c, spConverter);
         return c;
     }
 
@@ -846,7 +847,7 @@ internal partial class Module1
 
     internal static unsafe CmjGridReaderBridge.EmjFormat dwq(CmjGridReaderBridge* c)
     {
-        return (CmjGridReaderBridge.EmjFormat)*(int*)((byte*)c + 8);
+        return (CmjGridReaderBridge.EmjFormat)(*(int*)((byte*)c + 8));
     }
 
     internal static unsafe void dwr(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
@@ -857,16 +858,16 @@ internal partial class Module1
     internal static unsafe CmjGridReaderBridge.SmjCreateOptions* dwt(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
     {
         *(int*)c = *(int*)src;
-        ega((ATL.bm*)((byte*)c + 4), (ATL.bm*)((byte*)src + 4));
-        ega((ATL.bm*)((byte*)c + 8), (ATL.bm*)((byte*)src + 8));
+        AssignString((ATL.CStringW*)((byte*)c + 4), (ATL.CStringW*)((byte*)src + 4));
+        AssignString((ATL.CStringW*)((byte*)c + 8), (ATL.CStringW*)((byte*)src + 8));
         return c;
     }
 
     internal static unsafe CmjGridReaderBridge.SmjCreateOptions* elf(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
     {
         *(int*)c = *(int*)src;
-        ega((ATL.bm*)((byte*)c + 4), (ATL.bm*)((byte*)src + 4));
-        ega((ATL.bm*)((byte*)c + 8), (ATL.bm*)((byte*)src + 8));
+        AssignString((ATL.CStringW*)((byte*)c + 4), (ATL.CStringW*)((byte*)src + 4));
+        AssignString((ATL.CStringW*)((byte*)c + 8), (ATL.CStringW*)((byte*)src + 8));
         return c;
     }
 
@@ -884,17 +885,17 @@ internal partial class Module1
 
     internal static unsafe CmjGridReaderBridge.CmjSheet* dwz(CmjGridReaderBridge.CmjSheet* c, std.dn* spSheet)
     {
-        bpk((std.dn*)c, spSheet);
+        MoveHolder((std.dn*)c, spSheet);
         return c;
     }
 
-    internal static unsafe CmjGridReaderBridge.EmjFormat dxq(ATL.bm* path)
+    internal static unsafe CmjGridReaderBridge.EmjFormat dxq(ATL.CStringW* path)
     {
         var format = CmjGridReaderBridge.EmjFormat.Unknown;
         try
         {
             // Any exception, or a null format, leaves the result as Unknown.
-            ReadFormat? readFormat = ReadFactory.GetFormat(new string(ege((ATL.bn*)path)));
+            ReadFormat? readFormat = ReadFactory.GetFormat(new string(GetStringBuffer((ATL.CSimpleStringW*)path)));
             if (readFormat.HasValue)
             {
                 // Only ReadFormat value 1 maps to Csv. Every other recognized value is treated as
@@ -961,7 +962,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe ATL.bm* dym(std.jg* c, ATL.bm* e)
+    internal static unsafe ATL.CStringW* dym(std.jg* c, ATL.CStringW* e)
     {
         uint last = (uint)*(int*)((byte*)c + 4);
         // Spare capacity lets the element be built in place. A full buffer goes to dzi.
@@ -1013,5 +1014,66 @@ internal partial class Module1
         }
 
         return _Newnode;
+    }
+
+    internal static unsafe void dwr(CmjGridReaderBridge* c, CmjCliObjectHolder* pTaskHolder)
+    {
+        RaiseTaskEvent(pTaskHolder, EmjEventId.GridReaderTaskCompleted, &c->EventHandlers, &c->EventContexts);
+    }
+
+    /// <summary>
+    /// Loads the conversion library so that the first conversion does not wait for it; false when
+    /// it cannot be loaded.
+    /// </summary>
+    internal static bool dwg()
+    {
+        try
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(RTFConversionOptions).TypeHandle);
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Deletes a converter bridge: its holder is released, and its 4 bytes when bit 0 of flags is set.
+    /// </summary>
+    internal static unsafe void dwo(CmjFormatConverterBridge* c, uint flags)
+    {
+        bpm((std.dn*)c, 0);
+        if ((flags & 1u) != 0u)
+        {
+            delete(c, 4u);
+        }
+    }
+
+    internal static unsafe void dzg(CmjGridReaderBridge.CmjSheet* c, uint flags)
+    {
+        bpm((std.dn*)c, 0);
+        if ((flags & 1u) != 0u)
+        {
+            delete(c, 4u);
+        }
+    }
+
+    internal static unsafe void djz(SmjCCLItemInfo* c)
+    {
+        egb(&c->Id);
+        egb(&c->Name);
+        egb(&c->ParentId);
+        egb(&c->Url);
+    }
+
+    /// <summary>
+    /// Move-constructs c from A_0, which is left empty.
+    /// </summary>
+    internal static unsafe SmjCCLItemInfo* eky(SmjCCLItemInfo* c, SmjCCLItemInfo* A_0)
+    {
+        *c = *A_0;
+        *A_0 = default(SmjCCLItemInfo);
+        return c;
     }
 }

@@ -1,5 +1,6 @@
 using Elnerex.UI.WPF;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -96,12 +97,12 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U4)]
-	internal unsafe static uint HashString(std.cy* self, ATL.bm* value)
+	internal unsafe static uint HashString(std.cy* self, ATL.CStringW* value)
 	{
 		// Character count shifted left by one gives the byte count. For example, 5 characters give
 		// 10 bytes.
-		uint byteCount = (uint)(egd((ATL.bn*)value) << 1);
-		byte* bytes = (byte*)ege((ATL.bn*)value);
+		uint byteCount = (uint)(egd((ATL.CSimpleStringW*)value) << 1);
+		byte* bytes = (byte*)GetStringBuffer((ATL.CSimpleStringW*)value);
 		// 2166136261 is the FNV offset basis and 16777619 is the FNV prime. XOR comes before
 		// multiply, which makes this the 1a variant. Hashing an empty string returns the offset
 		// basis unchanged.
@@ -131,16 +132,16 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static SmjCaptureDestinationInfo* CopyCaptureDestinationInfo(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
 	{
-		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)info + 4));
-		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)info + 8));
+		AssignString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)info + 4));
+		AssignString((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)info + 8));
 		*(byte*)((nint)self + 12) = *(byte*)((nint)info + 12);
 		return self;
 	}
 
 	internal unsafe static void AssignCaptureDestinationInfo(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
 	{
-		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)info + 4));
-		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)info + 8));
+		AssignString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)info + 4));
+		AssignString((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)info + 8));
 		*(byte*)((nint)self + 12) = *(byte*)((nint)info + 12);
 	}
 
@@ -169,9 +170,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsLockedBy(SmjRemoteMmLockInfo* self, ATL.bm* userId)
+	internal unsafe static bool IsLockedBy(SmjRemoteMmLockInfo* self, ATL.CStringW* userId)
 	{
-		return *(int*)((nint)self + 20) == 2 && egf((ATL.bm*)((nint)self + 12), ege((ATL.bn*)userId)) == 0;
+		return *(int*)((nint)self + 20) == 2 && egf((ATL.CStringW*)((nint)self + 12), GetStringBuffer((ATL.CSimpleStringW*)userId)) == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -235,9 +236,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void AssignRemoteMmLockInfo(SmjRemoteMmLockInfo* self, SmjRemoteMmLockInfo* source)
 	{
-		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
-		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)source + 8));
-		ega((ATL.bm*)((nint)self + 12), (ATL.bm*)((nint)source + 12));
+		AssignString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
+		AssignString((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)source + 8));
+		AssignString((ATL.CStringW*)((nint)self + 12), (ATL.CStringW*)((nint)source + 12));
 		*(int*)((nint)self + 16) = *(int*)((nint)source + 16);
 		*(int*)((nint)self + 20) = *(int*)((nint)source + 20);
 		*(int*)((nint)self + 24) = *(int*)((nint)source + 24);
@@ -252,9 +253,9 @@ internal partial class Module1
 
 	internal unsafe static void AssignRemoteMmLockRequest(SmjRemoteMmLockRequest* self, SmjRemoteMmLockRequest* source)
 	{
-		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
-		ega((ATL.bm*)((nint)self + 8), (ATL.bm*)((nint)source + 8));
-		ega((ATL.bm*)((nint)self + 12), (ATL.bm*)((nint)source + 12));
+		AssignString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
+		AssignString((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)source + 8));
+		AssignString((ATL.CStringW*)((nint)self + 12), (ATL.CStringW*)((nint)source + 12));
 		*(int*)((nint)self + 16) = *(int*)((nint)source + 16);
 	}
 
@@ -264,56 +265,56 @@ internal partial class Module1
 	internal unsafe static SmjLicenseInfo.SmjProduct* InitProduct(SmjLicenseInfo.SmjProduct* self)
 	{
 		*(sbyte*)self = 0;
-		efy((ATL.bm*)((nint)self + 4));
+		efy((ATL.CStringW*)((nint)self + 4));
 		return self;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool HasProduct(SmjLicenseInfo* self, ATL.bm* product)
+	internal unsafe static bool HasProduct(SmjLicenseInfo* self, ATL.CStringW* product)
 	{
 		return bmw((std.cz*)((nint)self + 20), product, null);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool TryGetProduct(SmjLicenseInfo* self, ATL.bm* product, SmjLicenseInfo.SmjProduct* pStatus)
+	internal unsafe static bool TryGetProduct(SmjLicenseInfo* self, ATL.CStringW* product, SmjLicenseInfo.SmjProduct* pStatus)
 	{
 		return bmw((std.cz*)((nint)self + 20), product, pStatus);
 	}
 
 	internal unsafe static void DestroyProduct(SmjLicenseInfo.SmjProduct* self)
 	{
-		egb((ATL.bm*)((nint)self + 4));
+		egb((ATL.CStringW*)((nint)self + 4));
 	}
 
 	internal unsafe static SmjLicenseInfo.SmjProduct* InitProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
 		*(byte*)self = *(byte*)source;
-		efy((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		efy((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
 		return self;
 	}
 
 	internal unsafe static SmjLicenseInfo.SmjProduct* CopyProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
 		*(byte*)self = *(byte*)source;
-		efy((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		efy((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
 		return self;
 	}
 
 	/// <summary>
-	/// Assignment goes through ega because the target string already exists. The Init overloads use
+	/// Assignment goes through AssignString because the target string already exists. The Init overloads use
 	/// efy because they build a new string.
 	/// </summary>
 	internal unsafe static SmjLicenseInfo.SmjProduct* AssignProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
 		*(byte*)self = *(byte*)source;
-		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		AssignString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
 		return self;
 	}
 
 	internal unsafe static SmjLicenseInfo.SmjProduct* AssignProductImplicit(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
 		*(byte*)self = *(byte*)source;
-		ega((ATL.bm*)((nint)self + 4), (ATL.bm*)((nint)source + 4));
+		AssignString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
 		return self;
 	}
 
@@ -342,9 +343,9 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static ATL.bm* GetServerId(CmjDesktopServerBridge* self)
+	internal unsafe static ATL.CStringW* GetServerId(CmjDesktopServerBridge* self)
 	{
-		return (ATL.bm*)((nint)self + 4);
+		return (ATL.CStringW*)((nint)self + 4);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -352,12 +353,12 @@ internal partial class Module1
 	{
 		// A token counts as present when the string at +112 is not empty. GetAccessToken returns
 		// that same string.
-		return !egc((ATL.bn*)((nint)self + 112));
+		return !IsEmptyString((ATL.CSimpleStringW*)((nint)self + 112));
 	}
 
-	internal unsafe static ATL.bm* GetAccessToken(CmjDesktopServerBridge* self)
+	internal unsafe static ATL.CStringW* GetAccessToken(CmjDesktopServerBridge* self)
 	{
-		return (ATL.bm*)((nint)self + 112);
+		return (ATL.CStringW*)((nint)self + 112);
 	}
 
 	internal unsafe static ATL.dd* GetAccessTokenInfo(CmjDesktopServerBridge* self)
@@ -367,7 +368,7 @@ internal partial class Module1
 
 	internal unsafe static CmjCliObjectHolder* GetTaskHolder(CmjDesktopServerBridge* self)
 	{
-		return *(CmjCliObjectHolder**)((nint)self + 12);
+		return (CmjCliObjectHolder*)*(int*)((nint)self + 12);
 	}
 
 	/// <summary>
@@ -535,6 +536,170 @@ internal partial class Module1
 		OnShowGotoResource((CmjDesktopServerBridge*)pHandlerData, pObjectHolder, pEventArgsHolder);
 	}
 
+	/// <summary>
+	/// Each overload below raises the event of its own name to the handlers registered on the
+	/// bridge. OnGetProductLicense only raises its event and grants no licence.
+	/// </summary>
+	internal unsafe static void OnCheckFiles(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.CheckFiles, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnCheckFolderSecurity(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.CheckFolderSecurity, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnCheckMapSecurity(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.CheckMapSecurity, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnCheckMapInUse(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.CheckMapInUse, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnConfirmDeleteQuickAccessFolder(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ConfirmDeleteQuickAccessFolder, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnConfirmOverwriteMap(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ConfirmOverwriteMap, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnConfirmOverwriteFile(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ConfirmOverwriteFile, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnSelectFolder(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.SelectFolder, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnInsertLink(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.InsertLink, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnDeleteLink(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.DeleteLink, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnFollowLink(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.FollowLink, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnFixUpLink(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.FixUpLink, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnCheckLaunchUrl(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.CheckLaunchUrl, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnLaunchUrl(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.LaunchUrl, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnDisplayWarningDialogForURL(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.DisplayWarningDialogForURL, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnFollowingTopic(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.FollowingTopic, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnUnfollowingTopic(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.UnfollowingTopic, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnNotificationReplyTopicFollowing(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.NotificationReplyTopicFollowing, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnNotificationReplyTopicUnfollowing(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.NotificationReplyTopicUnfollowing, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnPublicationNotificationOptionsChanged(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.PublicationNotificationOptionsChanged, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnEmailUser(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.EmailUser, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnChatWithUser(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ChatWithUser, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnVideoCallWithUser(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.VideoCallWithUser, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnVoiceCallWithUser(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.VoiceCallWithUser, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnGetProductLicense(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.GetProductLicense, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnActivateForRemoteResource(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ActivateForRemoteResource, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnShowFeedback(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ShowFeedback, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnShowTaskSyncNotification(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ShowTaskSyncNotification, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnRequestRemoteMmLocking(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.RequestRemoteMmLocking, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnRegisterRemoteMmUnlocking(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.RegisterRemoteMmUnlocking, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnChangePicturePassword(CmjDesktopServerBridge* self, CmjCliObjectHolder* pTaskHolder)
+	{
+		RaiseTaskEvent(pTaskHolder, EmjEventId.ChangePicturePassword, &self->EventHandlers, &self->EventContexts);
+	}
+
+	internal unsafe static void OnShowGotoResource(CmjDesktopServerBridge* self, CmjCliObjectHolder* pObjectHolder, CmjCliObjectHolder* pEventArgsHolder)
+	{
+		RaiseTaskEvent(pEventArgsHolder, EmjEventId.ShowGotoResource, &self->EventHandlers, &self->EventContexts);
+	}
+
 	internal unsafe static void DestroyEventBase(CmjEventBase* self)
 	{
 	}
@@ -595,8 +760,8 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void FreeHeadNode(std.dl* self)
 	{
-		bnx((std.el*)self, *(std.ek**)self);
-		delete(*(void**)self, 16u);
+		bnx((std.el*)self, (std.ek*)*(int*)self);
+		delete((void*)*(int*)self, 16u);
 	}
 
 	internal unsafe static std.ec* InitCompare(std.ec* self)
@@ -704,7 +869,7 @@ internal partial class Module1
 	{
 		// Constructs the new element at the end pointer at +4, then advances that pointer by one
 		// 16-byte element. The caller must make sure capacity remains.
-		biz(*(SmjCaptureDestinationInfo**)((nint)self + 4), value);
+		biz((SmjCaptureDestinationInfo*)*(int*)((nint)self + 4), value);
 		*(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 16;
 	}
 
@@ -799,9 +964,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CompareKeys(std.eg* self, ATL.bm* key1, ATL.bm* key2)
+	internal unsafe static bool CompareKeys(std.eg* self, ATL.CStringW* key1, ATL.CStringW* key2)
 	{
-		return egf(key1, ege((ATL.bn*)key2)) != 0;
+		return egf(key1, GetStringBuffer((ATL.CSimpleStringW*)key2)) != 0;
 	}
 
 	/// <summary>
@@ -931,17 +1096,17 @@ internal partial class Module1
 	{
 		// Move semantics: the source gives up its holder pointer, which is set to null, before the
 		// bridge takes ownership. Only one object owns the holder at any time.
-		CmjCliObjectHolder* holder = *(CmjCliObjectHolder**)source;
-		*(CmjCliObjectHolder**)source = null;
+		CmjCliObjectHolder* holder = (CmjCliObjectHolder*)*(int*)source;
+		*(int*)source = 0;
 		bpm((std.dn*)((nint)self + 4), holder);
 		return self;
 	}
 
 	internal unsafe static std.dn* MoveHolder(std.dn* self, std.dn* other)
 	{
-		CmjCliObjectHolder* holder = *(CmjCliObjectHolder**)other;
-		*(CmjCliObjectHolder**)other = null;
-		*(CmjCliObjectHolder**)self = holder;
+		CmjCliObjectHolder* holder = (CmjCliObjectHolder*)*(int*)other;
+		*(int*)other = 0;
+		*(int*)self = (int)holder;
 		return self;
 	}
 
@@ -1060,5 +1225,138 @@ internal partial class Module1
 
 	internal unsafe static void DestroyCliUtilities(CmjCliUtilities* self)
 	{
+	}
+
+	internal unsafe static CmjWildcatCallbackRegistry* s_pCallbackRegistry = CreateCallbackRegistry();
+
+	/// <summary>
+	/// The registry keeps the set of registered callbacks in the gcroot at +0.
+	/// </summary>
+	private unsafe static CmjWildcatCallbackRegistry* CreateCallbackRegistry()
+	{
+		CmjWildcatCallbackRegistry* registry = (CmjWildcatCallbackRegistry*)@new(24u);
+		*(int*)registry = (int)GCHandle.ToIntPtr(GCHandle.Alloc(new HashSet<CmjWildcatRequestCallback>()));
+		return registry;
+	}
+
+	internal unsafe static void RegisterCallback(CmjWildcatCallbackRegistry* registry, CmjWildcatRequestCallback callback)
+	{
+		HashSet<CmjWildcatRequestCallback> callbacks = (HashSet<CmjWildcatRequestCallback>)GetObjectTarget((fx*)registry);
+		lock (callbacks)
+		{
+			callbacks.Add(callback);
+		}
+	}
+
+	internal unsafe static void UnregisterCallback(CmjWildcatCallbackRegistry* registry, CmjWildcatRequestCallback callback)
+	{
+		HashSet<CmjWildcatRequestCallback> callbacks = (HashSet<CmjWildcatRequestCallback>)GetObjectTarget((fx*)registry);
+		lock (callbacks)
+		{
+			callbacks.Remove(callback);
+		}
+	}
+
+	/// <summary>
+	/// The module-exit routine: releases the UI host and the callback registry.
+	/// </summary>
+	internal unsafe static void bhs()
+	{
+		UninitializeUiHost();
+		CmjWildcatCallbackRegistry* registry = s_pCallbackRegistry;
+		s_pCallbackRegistry = null;
+		if (registry != null)
+		{
+			FreeObjectTarget((fx*)registry);
+			delete(registry, 24u);
+		}
+	}
+
+	internal unsafe static CmjCliObjectHolder* InitObjectHolder(CmjCliObjectHolder* self, object target, bool ownsTarget)
+	{
+		*(int*)((nint)self + 4) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(target));
+		*(bool*)((nint)self + 8) = ownsTarget;
+		return self;
+	}
+
+	/// <summary>
+	/// Points the owning holder pointer at holder. The old holder is reset, its handle freed and its
+	/// 12 bytes given back.
+	/// </summary>
+	internal unsafe static void bpm(std.dn* self, CmjCliObjectHolder* holder)
+	{
+		CmjCliObjectHolder* previous = (CmjCliObjectHolder*)*(int*)self;
+		*(int*)self = (int)holder;
+		if (previous != null)
+		{
+			ResetHolder(previous);
+			FreeObjectTarget((fx*)((nint)previous + 4));
+			delete(previous, 12u);
+		}
+	}
+
+	internal unsafe static void bpm(std.dn* self, int holder)
+	{
+		bpm(self, (CmjCliObjectHolder*)holder);
+	}
+
+	/// <summary>
+	/// Looks the product up in the licence's product table and, when found and pStatus is given,
+	/// copies it there.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool bmw(std.cz* self, ATL.CStringW* product, SmjLicenseInfo.SmjProduct* pStatus)
+	{
+		int* buckets = (int*)*(int*)((nint)self + 12);
+		if (buckets == null)
+		{
+			return false;
+		}
+		uint bucket = HashString((std.cy*)self, product) & (uint)*(int*)((nint)self + 24);
+		int node = buckets[bucket * 2u];
+		if (node == *(int*)((nint)self + 4))
+		{
+			return false;
+		}
+		while (CompareKeys((std.eg*)self, product, (ATL.CStringW*)(node + 8)))
+		{
+			if (node == buckets[bucket * 2u + 1u])
+			{
+				return false;
+			}
+			node = *(int*)node;
+		}
+		if (pStatus != null)
+		{
+			AssignProduct(pStatus, (SmjLicenseInfo.SmjProduct*)(node + 12));
+		}
+		return true;
+	}
+
+	private unsafe static void ConstructStringPair(void* self, void* source)
+	{
+		efy((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
+		efy((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)source + 8));
+	}
+
+	internal unsafe static void bio(SmjZapTopicInfo* self, SmjZapTopicInfo* info)
+	{
+		ConstructStringPair(self, info);
+	}
+
+	internal unsafe static void biw(SmjCaptureItemInfo* self, SmjCaptureItemInfo* itemInfo)
+	{
+		ConstructStringPair(self, itemInfo);
+	}
+
+	internal unsafe static void bko(SmjCoeditResourceMetadataInfo* self, SmjCoeditResourceMetadataInfo* source)
+	{
+		ConstructStringPair(self, source);
+	}
+
+	internal unsafe static void biz(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
+	{
+		ConstructStringPair(self, info);
+		*(byte*)((nint)self + 12) = *(byte*)((nint)info + 12);
 	}
 }
