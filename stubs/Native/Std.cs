@@ -107,6 +107,18 @@ internal partial class Module1
         *(int*)((byte*)head + 4) = (int)head;
     }
 
+    /// <summary>
+    /// Frees every node of a list and its head, and leaves the list's head and size zero.
+    /// </summary>
+    private static unsafe void DestroyList(void* list, uint nodeSize, delegate*<byte*, void> destroyValue)
+    {
+        void* head = (void*)*(int*)list;
+        FreeNodes(head, nodeSize, destroyValue);
+        delete(head, nodeSize);
+        *(int*)list = 0;
+        *(int*)((byte*)list + 4) = 0;
+    }
+
     private static unsafe void DestroyString(byte* value)
     {
         egb((ATL.CStringW*)value);
@@ -203,20 +215,13 @@ internal partial class Module1
 
     internal static unsafe void bnp(std.dp* self)
     {
-        void* head = (void*)*(int*)((byte*)self + 4);
-        FreeNodes(head, 28u, null);
-        delete(head, 28u);
-        *(int*)((byte*)self + 4) = 0;
+        DestroyList((byte*)self + 4, 28u, null);
         DestroyVector((byte*)self + 12, 4u, null);
     }
 
     internal static unsafe void bnq(std.dq* self)
     {
-        void* head = (void*)*(int*)self;
-        FreeNodes(head, 20u, &DestroyProductValue);
-        delete(head, 20u);
-        *(int*)self = 0;
-        *(int*)((byte*)self + 4) = 0;
+        DestroyList(self, 20u, &DestroyProductValue);
     }
 
     private static unsafe void DestroyProductValue(byte* value)
@@ -317,11 +322,7 @@ internal partial class Module1
 
     internal static unsafe void dyv(std.xm* c)
     {
-        void* head = (void*)*(int*)c;
-        FreeNodes(head, 16u, &DestroyString);
-        delete(head, 16u);
-        *(int*)c = 0;
-        *(int*)((byte*)c + 4) = 0;
+        DestroyList(c, 16u, &DestroyString);
     }
 
     internal static unsafe void dyw(std.xo* c)
@@ -430,10 +431,6 @@ internal partial class Module1
 
     internal static unsafe void dvb(std.wj* c)
     {
-        void* head = (void*)*(int*)c;
-        FreeNodes(head, 20u, &DestroySocketValue);
-        delete(head, 20u);
-        *(int*)c = 0;
-        *(int*)((byte*)c + 4) = 0;
+        DestroyList(c, 20u, &DestroySocketValue);
     }
 }
