@@ -798,7 +798,7 @@ internal partial class Module1
 
 	internal unsafe static std.ee* InitIterator(std.ee* self, std.ei* node, std.ej* list)
 	{
-		*(std.ei**)self = node;
+		*(int*)self = (int)node;
 		return self;
 	}
 
@@ -918,9 +918,9 @@ internal partial class Module1
 	internal unsafe static void ReserveCapacity(std.de* self, uint newCapacity)
 	{
 		SmjCaptureDestinationInfo* buffer = Allocate((std.ea*)self, newCapacity);
-		*(SmjCaptureDestinationInfo**)self = buffer;
-		*(SmjCaptureDestinationInfo**)((nint)self + 4) = buffer;
-		*(SmjCaptureDestinationInfo**)((nint)self + 8) = (SmjCaptureDestinationInfo*)((nint)buffer + (nint)newCapacity * 16);
+		*(int*)self = (int)buffer;
+		*(int*)((nint)self + 4) = (int)buffer;
+		*(int*)((nint)self + 8) = (int)((nint)buffer + (nint)newCapacity * 16);
 	}
 
 	/// <summary>

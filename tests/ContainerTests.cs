@@ -27,8 +27,10 @@ public unsafe class ContainerTests
         std.de* range = (std.de*)Module1.@new(12u);
         *(int*)range = (int)infos;
         *((int*)range + 1) = (int)infos + 48;
-        std.de* built = (std.de*)Module1.@new(12u);
+        std.de* built = (std.de*)Module1.@new(16u);
+        *((int*)built + 3) = 0x5151;
         Module1.CopyVector(built, range);
+        Assert.Equal(0x5151, *((int*)built + 3));
         std.de* copy = (std.de*)Module1.@new(12u);
         Module1.CopyVector(copy, built);
         std.et* guard = (std.et*)Module1.@new(4u);
