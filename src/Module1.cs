@@ -963,6 +963,10 @@ internal partial class Module1
 		*(std.en**)self = node;
 	}
 
+	/// <summary>
+	/// True when the keys differ. bmw walks a bucket while this holds and stops at the equal key;
+	/// nothing sorts by it.
+	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool CompareKeys(std.eg* self, ATL.CStringW* key1, ATL.CStringW* key2)
 	{

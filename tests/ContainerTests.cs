@@ -182,7 +182,7 @@ public unsafe class ContainerTests
     }
 
     [Fact]
-    public void LicenceLookupRefusesAndCopiesNothing()
+    public void LicenceLookupRefusesCopiesNothingAndTellsKeysApart()
     {
         SmjLicenseInfo* info = (SmjLicenseInfo*)Module1.@new((uint)sizeof(SmjLicenseInfo));
         ATL.CStringW* product = ModuleTests.NewString("product");
@@ -191,5 +191,10 @@ public unsafe class ContainerTests
         Assert.False(Module1.TryGetProduct(info, product, status));
         Assert.Equal(0, *(byte*)status);
         Assert.Equal(0, *((int*)status + 1));
+
+        ATL.CStringW* other = ModuleTests.NewString("other");
+        Assert.False(Module1.CompareKeys(null, product, ModuleTests.NewString("product")));
+        Assert.True(Module1.CompareKeys(null, product, other));
+        Assert.True(Module1.CompareKeys(null, other, product));
     }
 }
