@@ -38,10 +38,10 @@ internal static class Program
         Console.WriteLine("version supported: " + Module1.IsVersionSupported(place));
 
         std.atomic_bool* cancelFlag = (std.atomic_bool*)Module1.@new(1u);
-        bool downloaded = Module1.drj(bridge, NewString(args[1]), NewString(args[2]), NewString(args[3]), cancelFlag);
+        bool downloaded = Module1.OneDriveCopyDriveItemToLocal(bridge, NewString(args[1]), NewString(args[2]), NewString(args[3]), cancelFlag);
         Console.WriteLine("downloaded: " + downloaded + ", " + (File.Exists(args[3]) ? new FileInfo(args[3]).Length + " bytes at " + args[3] : "no file"));
 
-        Module1.bpm((std.dn*)((byte*)bridge + 4), 0);
+        Module1.ResetPointer((std.dn*)((byte*)bridge + 4), 0);
         Module1.UninitializeUiHost();
         return downloaded ? 0 : 1;
     }

@@ -14,7 +14,7 @@ internal partial class Module1
 {
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drj(CmjOneDriveFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
+    internal static unsafe bool OneDriveCopyDriveItemToLocal(CmjOneDriveFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
         // A zero in the word at offset 4 ends the call with false before any managed object is
         // looked up or cast, so the download is only started when that slot is set.
@@ -50,7 +50,7 @@ internal partial class Module1
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drm(CmjSharePointFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
+    internal static unsafe bool SharePointCopyDriveItemToLocal(CmjSharePointFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
         // This has the same guard as the OneDrive path. A zero at offset 4 returns false before
         // the SharePoint place is resolved.
@@ -83,7 +83,7 @@ internal partial class Module1
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drp(CmjMindManagerCloudFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
+    internal static unsafe bool CloudCopyDriveItemToLocal(CmjMindManagerCloudFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
         // This has the same guard as the other download bridges. Without it the cast below could
         // run on an unset slot.
@@ -114,7 +114,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe ATL.vq* drs(ATL.vq* c, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize)
+    internal static unsafe ATL.vq* ConstructAtlMap(ATL.vq* c, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize)
     {
         *(int*)c = 0;
         *(int*)((byte*)c + 4) = 0;
@@ -130,11 +130,11 @@ internal partial class Module1
         *(int*)((byte*)c + 44) = 0;
         // Passing false only recomputes the thresholds. No rehash is attempted while the table is
         // still empty and has no buckets.
-        dsf(c, fOptimalLoad, fLoThreshold, fHiThreshold, false);
+        SetOptimalLoad(c, fOptimalLoad, fLoThreshold, fHiThreshold, false);
         return c;
     }
 
-    internal static unsafe int* drw(ATL.vq* c, __POSITION** pos)
+    internal static unsafe int* GetNextValue(ATL.vq* c, __POSITION** pos)
     {
         // A zero position marks the end of iteration. It raises 0x80004005 (E_FAIL) instead of
         // dereferencing a null node.
@@ -145,19 +145,19 @@ internal partial class Module1
         }
 
         var pNode = (ATL.vq.CNode*)position;
-        *(int*)pos = (int)dsi(c, pNode);
+        *(int*)pos = (int)FindNextNode(c, pNode);
         // The cursor is advanced to the next node before the node's value slot at offset 4 is
         // returned.
         return (int*)((byte*)pNode + 4);
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dry(std.vn* c)
+    internal static unsafe void DestroyContainer(std.vn* c)
     {
-        dsj(c);
+        Tidy(c);
     }
 
-    internal static unsafe std.vn* drz(std.vn* c, std.vn* _Right)
+    internal static unsafe std.vn* ConstructVector(std.vn* c, std.vn* _Right)
     {
         // The source's three pointers are read and zeroed, so the source ends up empty and only
         // the destination owns the buffer.
@@ -173,7 +173,7 @@ internal partial class Module1
         return c;
     }
 
-    internal static unsafe std.vn* drz(std.vn* c)
+    internal static unsafe std.vn* ConstructVector(std.vn* c)
     {
         *(int*)c = 0;
         *(int*)((byte*)c + 4) = 0;
@@ -186,28 +186,28 @@ internal partial class Module1
         return (sbyte*)_Source;
     }
 
-    internal static unsafe SmjCCLItemInfo* dsc(std.vn* c, SmjCCLItemInfo* e)
+    internal static unsafe SmjCCLItemInfo* PushBack(std.vn* c, SmjCCLItemInfo* e)
     {
         uint last = (uint)*(int*)((byte*)c + 4);
         // When last differs from end there is spare capacity, and the element is built in place.
-        // Otherwise dsl takes the full-buffer path.
+        // Otherwise EmplaceReallocate takes the full-buffer path.
         if ((int)last != *(int*)((byte*)c + 8))
         {
-            return dsk(c, e);
+            return EmplaceBack(c, e);
         }
 
-        return dsl(c, last, e);
+        return EmplaceReallocate(c, last, e);
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dsf(ATL.vq* c, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow)
+    internal static unsafe void SetOptimalLoad(ATL.vq* c, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow)
     {
         *(float*)((byte*)c + 12) = fOptimalLoad;
         *(float*)((byte*)c + 16) = fLoThreshold;
         *(float*)((byte*)c + 20) = fHiThreshold;
         // Thresholds are recomputed from the new factors first. The rehash test below depends on
         // the updated values at offsets 24 and 28.
-        dst(c);
+        UpdateRehashThresholds(c);
         if (bRehashNow)
         {
             uint count = (uint)*(int*)((byte*)c + 4);
@@ -215,13 +215,13 @@ internal partial class Module1
             // A count inside that range leaves the bins alone.
             if (count > (uint)*(int*)((byte*)c + 24) || count < (uint)*(int*)((byte*)c + 28))
             {
-                dso(c, dsp(c, count));
+                Rehash(c, PickSize(c, count));
             }
         }
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe SmjCCLItemInfo* dsk(std.vn* c, SmjCCLItemInfo* e)
+    internal static unsafe SmjCCLItemInfo* EmplaceBack(std.vn* c, SmjCCLItemInfo* e)
     {
         // The element is copy-constructed into the slot at last, and then last moves by one
         // 40-byte element. The returned pointer is the new element.
@@ -232,7 +232,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dsr(ATL.vq* c, ATL.vq.CNode* pNode)
+    internal static unsafe void FreeNode(ATL.vq* c, ATL.vq.CNode* pNode)
     {
         // A null node raises E_FAIL before anything is destroyed or unlinked.
         if (pNode == null)
@@ -242,7 +242,7 @@ internal partial class Module1
 
         // The node's contents are destroyed, and the node is then pushed onto the free list at
         // offset 44 for reuse instead of being freed.
-        egb((ATL.CStringW*)pNode);
+        DestroyString((ATL.CStringW*)pNode);
         *(int*)((byte*)pNode + 8) = *(int*)((byte*)c + 44);
         *(int*)((byte*)c + 44) = (int)pNode;
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) - 1;
@@ -251,19 +251,19 @@ internal partial class Module1
         // below the low threshold.
         if (count < (uint)*(int*)((byte*)c + 28) && *(int*)((byte*)c + 32) == 0)
         {
-            dso(c, dsp(c, count));
+            Rehash(c, PickSize(c, count));
         }
 
         // Once the last element is gone, every block is released. Free-list nodes live inside
-        // those blocks, so dss clears the free list as well.
+        // those blocks, so FreePlexes clears the free list as well.
         if (*(int*)((byte*)c + 4) == 0)
         {
-            dss(c);
+            FreePlexes(c);
         }
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dss(ATL.vq* c)
+    internal static unsafe void FreePlexes(ATL.vq* c)
     {
         *(int*)((byte*)c + 44) = 0;
         // Blocks form a chain through their first word. Each next pointer is read before its block
@@ -286,7 +286,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dst(ATL.vq* c)
+    internal static unsafe void UpdateRehashThresholds(ATL.vq* c)
     {
         // The thresholds scale with the bin count. For example, with 17 bins and factors 2.25 and
         // 0.25, the high threshold is 38 and the low one is 4.
@@ -304,7 +304,7 @@ internal partial class Module1
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dsu(char* str1, char* str2)
+    internal static unsafe bool AreStringsEqual(char* str1, char* str2)
     {
         char* p1 = str1;
         char* p2 = str2;
@@ -329,7 +329,7 @@ internal partial class Module1
         return false;
     }
 
-    internal static unsafe uint dsv(char* str)
+    internal static unsafe uint HashString(char* str)
     {
         if (str == null)
         {
@@ -346,55 +346,55 @@ internal partial class Module1
         return hash;
     }
 
-    internal static unsafe void dsw(std.vu* c)
+    internal static unsafe void ReleaseBuffer(std.vu* c)
     {
         uint vector = (uint)*(int*)c;
         if (vector != 0u)
         {
-            dsj((std.vn*)vector);
+            Tidy((std.vn*)vector);
         }
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dsx(ATL.vq.CPair* c)
+    internal static unsafe void DestroyPair(ATL.vq.CPair* c)
     {
-        egb((ATL.CStringW*)c);
+        DestroyString((ATL.CStringW*)c);
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dta(std.vv* c, SmjCCLItemInfo* e)
+    internal static unsafe void EmplaceBack(std.vv* c, SmjCCLItemInfo* e)
     {
         ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dtb(std.vv* c)
+    internal static unsafe void DestroyRange(std.vv* c)
     {
         var last = (SmjCCLItemInfo*)*(int*)((byte*)c + 4);
         var item = (SmjCCLItemInfo*)*(int*)c;
         while (item != last)
         {
-            djz(item);
+            DestroyCclItemInfo(item);
             item = (SmjCCLItemInfo*)((byte*)item + 40);
         }
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dtf(std.vn* c, uint _Newcapacity)
+    internal static unsafe void ReserveCapacity(std.vn* c, uint _Newcapacity)
     {
-        SmjCCLItemInfo* data = dtk((std.vs*)c, _Newcapacity);
+        SmjCCLItemInfo* data = Allocate((std.vs*)c, _Newcapacity);
         *(int*)c = (int)data;
         *(int*)((byte*)c + 4) = (int)data;
         *(int*)((byte*)c + 8) = (int)_Newcapacity * 40 + (int)data;
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe uint dtg(std.vn* c, uint _Newsize)
+    internal static unsafe uint CalculateGrowth(std.vn* c, uint _Newsize)
     {
         // Capacity is counted in 40-byte elements, taken as end minus first divided by 40.
         uint capacity = (uint)((*(int*)((byte*)c + 8) - *(int*)c) / 40);
-        uint maxSize = dth(c);
+        uint maxSize = GetMaxSize(c);
         uint half = capacity >> 1;
         // This is written as a subtraction so that capacity plus half cannot overflow. Near the
         // limit the maximum is returned.
@@ -414,7 +414,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe uint dth(std.vn* c)
+    internal static unsafe uint GetMaxSize(std.vn* c)
     {
         // This is the largest count of 40-byte elements whose byte size fits in 32 bits: 2^32/40 ≈
         // 107374182.
@@ -422,26 +422,26 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dti(std.vv* c, SmjCCLItemInfo* e)
+    internal static unsafe void EmplaceBackCopy(std.vv* c, SmjCCLItemInfo* e)
     {
         ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dtj(std.vv* c, SmjCCLItemInfo* e)
+    internal static unsafe void EmplaceBackMove(std.vv* c, SmjCCLItemInfo* e)
     {
-        eky((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
+        MoveConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
-    internal static unsafe SmjCCLItemInfo* dtk(std.vs* c, uint _Count)
+    internal static unsafe SmjCCLItemInfo* Allocate(std.vs* c, uint _Count)
     {
-        // Counts above the 40-byte limit call bij, because the multiplication below would
-        // otherwise wrap.
+        // Counts above the 40-byte limit call ThrowBadArrayNewLength, because the multiplication
+        // below would otherwise wrap.
         if (_Count > 107374182u)
         {
-            bij();
+            ThrowBadArrayNewLength();
         }
 
         uint size = _Count * 40u;
@@ -464,35 +464,35 @@ internal partial class Module1
         return (SmjCCLItemInfo*)memory;
     }
 
-    internal static unsafe CmjRemoteFileBaseUtilities* dtl(CmjRemoteFileBaseUtilities* c, CmjRemoteFileBaseUtilities* A_0)
+    internal static unsafe CmjRemoteFileBaseUtilities* CopyRemoteFileBaseUtilities(CmjRemoteFileBaseUtilities* c, CmjRemoteFileBaseUtilities* other)
     {
         return c;
     }
 
-    internal static unsafe CmjRemoteFileBaseUtilities* ela(CmjRemoteFileBaseUtilities* c, CmjRemoteFileBaseUtilities* A_0)
+    internal static unsafe CmjRemoteFileBaseUtilities* AssignRemoteFileBaseUtilities(CmjRemoteFileBaseUtilities* c, CmjRemoteFileBaseUtilities* other)
     {
         return c;
     }
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dtm(ATL.CStringW* filename)
+    internal static unsafe bool IsSupportedByWebAppClient(ATL.CStringW* filename)
     {
         return RemoteFileUtils.IsSupportedByWebAppClient(new string(GetStringBuffer((ATL.CSimpleStringW*)filename)));
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dto(CmjWebDavUtilitiesBridge* c)
+    internal static unsafe void DestroyWebDavUtilitiesBridge(CmjWebDavUtilitiesBridge* c)
     {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dts(ATL.CStringW* address)
+    internal static unsafe bool CanConnectToServer(ATL.CStringW* address)
     {
         return WebDavUtilities.CanConnectToServer(new string(GetStringBuffer((ATL.CSimpleStringW*)address)));
     }
 
-    internal static unsafe void dtv(CmjRemoteSocketHost* c)
+    internal static unsafe void DestroyRemoteSocketHost(CmjRemoteSocketHost* c)
     {
     }
 
@@ -500,18 +500,18 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe CmjRemoteSocketHost* dty(CmjRemoteSocketHost* c, CmjRemoteSocketHost* A_0)
+    internal static unsafe CmjRemoteSocketHost* CopyRemoteSocketHost(CmjRemoteSocketHost* c, CmjRemoteSocketHost* other)
     {
         return c;
     }
 
-    internal static unsafe CmjRemoteSocketHost* elc(CmjRemoteSocketHost* c, CmjRemoteSocketHost* A_0)
+    internal static unsafe CmjRemoteSocketHost* AssignRemoteSocketHost(CmjRemoteSocketHost* c, CmjRemoteSocketHost* other)
     {
         return c;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dud(CmjRemoteSocketBridge* c)
+    internal static unsafe bool IsConnected(CmjRemoteSocketBridge* c)
     {
         // The client pointer at offset 92 may be zero. In that case the bridge reports not
         // connected.
@@ -525,17 +525,17 @@ internal partial class Module1
         return flag;
     }
 
-    internal static unsafe void due(CmjRemoteSocketBridge* c, CmjRemoteSocketHost* pHost)
+    internal static unsafe void SetHost(CmjRemoteSocketBridge* c, CmjRemoteSocketHost* pHost)
     {
         *(int*)((byte*)c + 96) = (int)pHost;
     }
 
-    internal static unsafe void dug(std.wd* c)
+    internal static unsafe void DestroyString(std.wd* c)
     {
-        egb((ATL.CStringW*)c);
+        DestroyString((ATL.CStringW*)c);
     }
 
-    internal static unsafe void dun(CmjRemoteSocketBridge* c)
+    internal static unsafe void DetachHandlers(CmjRemoteSocketBridge* c)
     {
         uint client = (uint)*(int*)((byte*)c + 92);
         // With no client there is nothing to detach from.
@@ -556,51 +556,51 @@ internal partial class Module1
         // Each handler is unsubscribed while its slot still holds the delegate, and only then is
         // the slot reset. Resetting first would lose the delegate needed for removal.
         remoteSocketClient.OnReceivedEvent -= (EventHandler)GetObjectTarget((fx*)(*(int*)receivedHandler + 4));
-        bpm((std.dn*)receivedHandler, 0);
+        ResetPointer((std.dn*)receivedHandler, 0);
         var errorHandler = (CmjRemoteSocketBridge*)((byte*)c + 8);
         remoteSocketClient.OnError -= (EventHandler)GetObjectTarget((fx*)(*(int*)errorHandler + 4));
-        bpm((std.dn*)errorHandler, 0);
+        ResetPointer((std.dn*)errorHandler, 0);
         var connectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 12);
         remoteSocketClient.OnConnected -= (EventHandler)GetObjectTarget((fx*)(*(int*)connectedHandler + 4));
-        bpm((std.dn*)connectedHandler, 0);
+        ResetPointer((std.dn*)connectedHandler, 0);
         var disconnectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 16);
         remoteSocketClient.OnDisconnected -= (EventHandler)GetObjectTarget((fx*)(*(int*)disconnectedHandler + 4));
-        bpm((std.dn*)disconnectedHandler, 0);
+        ResetPointer((std.dn*)disconnectedHandler, 0);
         var reconnectingHandler = (CmjRemoteSocketBridge*)((byte*)c + 20);
         remoteSocketClient.OnReconnecting -= (EventHandler)GetObjectTarget((fx*)(*(int*)reconnectingHandler + 4));
-        bpm((std.dn*)reconnectingHandler, 0);
+        ResetPointer((std.dn*)reconnectingHandler, 0);
         var reconnectFailedHandler = (CmjRemoteSocketBridge*)((byte*)c + 24);
         remoteSocketClient.OnReconnectFailed -= (EventHandler)GetObjectTarget((fx*)(*(int*)reconnectFailedHandler + 4));
-        bpm((std.dn*)reconnectFailedHandler, 0);
+        ResetPointer((std.dn*)reconnectFailedHandler, 0);
     }
 
-    internal static unsafe void duo(CmjRemoteSocketBridge* c)
+    internal static unsafe void DestroyRemoteSocketBridge(CmjRemoteSocketBridge* c)
     {
         // Handlers are detached while the client at offset 92 is still held. The client is
-        // released last, because dun reads it.
-        dun(c);
-        duv((std.wb*)((byte*)c + 28));
+        // released last, because DetachHandlers reads it.
+        DetachHandlers(c);
+        Clear((std.wb*)((byte*)c + 28));
         var client = (CmjRemoteSocketBridge*)((byte*)c + 92);
         if (*(int*)client != 0)
         {
-            bpm((std.dn*)client, 0);
+            ResetPointer((std.dn*)client, 0);
         }
     }
 
-    internal static unsafe void dus(std.wh* c)
+    internal static unsafe void DestroyContainer(std.wh* c)
     {
-        dva(c);
+        Tidy(c);
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dut(std.wj* c)
+    internal static unsafe void DestroyContainer(std.wj* c)
     {
-        dvb(c);
+        Tidy(c);
     }
 
     // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dvd(std.wb* c)
+    internal static unsafe bool NeedsRehash(std.wb* c)
     {
         float maxLoadFactor = *(float*)c;
         float size = (float)(double)(uint)(*(int*)((byte*)c + 8) + 1);
@@ -610,7 +610,7 @@ internal partial class Module1
         return maxLoadFactor < (double)size / bucketCount;
     }
 
-    internal static unsafe std.wo* dve(std.wb* c, uint _Hashval, std.wo* _Insert_before, std.wo* _Newnode)
+    internal static unsafe std.wo* InsertNodeBefore(std.wb* c, uint _Hashval, std.wo* _Insert_before, std.wo* _Newnode)
     {
         // The new node is spliced into the circular list before _Insert_before, and the size is
         // incremented.
@@ -645,16 +645,16 @@ internal partial class Module1
         return _Newnode;
     }
 
-    internal static unsafe std.wo* dvf(std.wb* c, std.wo* _Plist)
+    internal static unsafe std.wo* Erase(std.wb* c, std.wo* _Plist)
     {
-        // The node's key is rehashed and the node is placed in its bucket before dvl handles it in
-        // the list.
-        uint hash = cbf((int*)((byte*)_Plist + 8));
-        dvp(c, _Plist, (uint)*(int*)((byte*)c + 24) & hash);
-        return dvl((std.wj*)((byte*)c + 4), _Plist);
+        // The node's key is rehashed to find its bucket, and the node is taken out of that bucket
+        // before EraseNode unlinks it from the list and frees it.
+        uint hash = HashKey((int*)((byte*)_Plist + 8));
+        RemoveFromBucket(c, _Plist, (uint)*(int*)((byte*)c + 24) & hash);
+        return EraseNode((std.wj*)((byte*)c + 4), _Plist);
     }
 
-    internal static unsafe void dvh(std.wp* c)
+    internal static unsafe void DestroyPendingNode(std.wp* c)
     {
         uint node = (uint)*(int*)((byte*)c + 4);
         if (node != 0u)
@@ -664,43 +664,43 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint dvm(std.wj* c)
+    internal static unsafe uint GetMaxSize(std.wj* c)
     {
         // This is the largest count of 20-byte nodes whose byte size fits in 32 bits: 2^32/20 ≈
         // 214748364.
         return 214748364u;
     }
 
-    internal static unsafe void dvr(std.wn* _Al, std.wo* _Ptr)
+    internal static unsafe void DeallocateNode(std.wn* _Al, std.wo* _Ptr)
     {
         var value = (std.wi*)((byte*)_Ptr + 8);
-        dvq((std.wt*)((byte*)value + 4));
+        DestroyValue((std.wt*)((byte*)value + 4));
         delete((void*)_Ptr, 20u);
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe uint dvt(std.wh* c)
+    internal static unsafe uint GetMaxSize(std.wh* c)
     {
         // This is the largest count of 4-byte bucket entries whose byte size fits in 32 bits.
         return 1073741823u;
     }
 
-    internal static unsafe void dvu(std.wb._Clear_guard* c)
+    internal static unsafe void ReleaseClearGuard(std.wb._Clear_guard* c)
     {
         uint target = (uint)*(int*)c;
         if (target != 0u)
         {
-            duv((std.wb*)target);
+            Clear((std.wb*)target);
         }
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe std.vz* dvv(std.wr* c, uint _Count)
+    internal static unsafe std.vz* Allocate(std.wr* c, uint _Count)
     {
-        // Counts over the limit call bij before the shift, which would otherwise wrap.
+        // Counts over the limit call ThrowBadArrayNewLength before the shift, which would otherwise wrap.
         if (_Count > 1073741823u)
         {
-            bij();
+            ThrowBadArrayNewLength();
         }
 
         uint size = _Count << 2;
@@ -722,12 +722,12 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe std.wo* dvw(std.wn* c, uint _Count)
+    internal static unsafe std.wo* Allocate(std.wn* c, uint _Count)
     {
-        // Counts over the node limit call bij before the multiplication by 20.
+        // Counts over the node limit call ThrowBadArrayNewLength before the multiplication by 20.
         if (_Count > 214748364u)
         {
-            bij();
+            ThrowBadArrayNewLength();
         }
 
         uint size = _Count * 20u;
@@ -748,17 +748,17 @@ internal partial class Module1
         return (std.wo*)memory;
     }
 
-    internal static unsafe void dvx(std.wj* c)
+    internal static unsafe void AllocateHeadNode(std.wj* c)
     {
         // The sentinel links to itself in both directions, which represents an empty list.
-        std.wo* head = dvw((std.wn*)c, 1u);
+        std.wo* head = Allocate((std.wn*)c, 1u);
         *(int*)head = (int)head;
         *(int*)((byte*)head + 4) = (int)head;
         *(int*)c = (int)head;
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe uint dvy(std.wb* c, uint _For_size)
+    internal static unsafe uint GetMinimumBucketCount(std.wb* c, uint _For_size)
     {
         float maxLoadFactor = *(float*)c;
         // The bucket count needed for a size is ceil(size / max load). For example, 10 / 0.75 =
@@ -771,15 +771,15 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe SmjConversionOptions* dwb(SmjConversionOptions* c)
+    internal static unsafe SmjConversionOptions* InitConversionOptions(SmjConversionOptions* c)
     {
         *(sbyte*)c = 0;
         return c;
     }
 
-    internal static unsafe SmjConversionOptions* eld(SmjConversionOptions* c, SmjConversionOptions* A_0)
+    internal static unsafe SmjConversionOptions* CopyConversionOptions(SmjConversionOptions* c, SmjConversionOptions* other)
     {
-        *(byte*)c = *(byte*)A_0;
+        *(byte*)c = *(byte*)other;
         return c;
     }
 
@@ -798,23 +798,23 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe CmjFormatConverterBridge* dwd(CmjFormatConverterBridge* c, std.dn* spConverter)
+    internal static unsafe CmjFormatConverterBridge* MoveConstructFormatConverter(CmjFormatConverterBridge* c, std.dn* spConverter)
     {
         MoveHolder((std.dn*)c, spConverter);
         return c;
     }
 
-    internal static void dwf()
+    internal static void PreloadConversionLibrary()
     {
         // This is fire-and-forget: the task's result and exceptions are not observed here.
-        Task.Run<bool>(new Func<bool>(dwg));
+        Task.Run<bool>(new Func<bool>(LoadConversionLibrary));
     }
 
     internal static void dwi()
     {
     }
 
-    internal static unsafe std.wx* dwl(std.wx* c, std.wx* _Right)
+    internal static unsafe std.wx* MovePointer(std.wx* c, std.wx* _Right)
     {
         // This is a move: the source pointer is cleared, so only the destination owns the
         // converter.
@@ -824,7 +824,7 @@ internal partial class Module1
         return c;
     }
 
-    internal static unsafe void dwm(std.wx* c, CmjFormatConverterBridge* _Ptr)
+    internal static unsafe void ResetPointer(std.wx* c, CmjFormatConverterBridge* _Ptr)
     {
         // The new pointer is stored before the old object is destroyed, so the holder never points
         // at a deleted object.
@@ -832,38 +832,30 @@ internal partial class Module1
         *(int*)c = (int)_Ptr;
         if (previous != null)
         {
-            dwo(previous, 1u);
+            DeleteFormatConverter(previous, 1u);
         }
     }
 
-    internal static unsafe void dwn(std.wx* c)
+    internal static unsafe void DestroyPointer(std.wx* c)
     {
         uint converter = (uint)*(int*)c;
         if (converter != 0u)
         {
-            dwo((CmjFormatConverterBridge*)converter, 1u);
+            DeleteFormatConverter((CmjFormatConverterBridge*)converter, 1u);
         }
     }
 
-    internal static unsafe CmjGridReaderBridge.EmjFormat dwq(CmjGridReaderBridge* c)
+    internal static unsafe CmjGridReaderBridge.EmjFormat GetFormat(CmjGridReaderBridge* c)
     {
         return (CmjGridReaderBridge.EmjFormat)(*(int*)((byte*)c + 8));
     }
 
-    internal static unsafe void dwr(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
+    internal static unsafe void OnGridReaderTaskCompleted(CmjCliObjectHolder* pTaskHolder, void* pHandlerData)
     {
-        dwr((CmjGridReaderBridge*)pHandlerData, pTaskHolder);
+        OnGridReaderTaskCompleted((CmjGridReaderBridge*)pHandlerData, pTaskHolder);
     }
 
-    internal static unsafe CmjGridReaderBridge.SmjCreateOptions* dwt(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
-    {
-        *(int*)c = *(int*)src;
-        AssignString((ATL.CStringW*)((byte*)c + 4), (ATL.CStringW*)((byte*)src + 4));
-        AssignString((ATL.CStringW*)((byte*)c + 8), (ATL.CStringW*)((byte*)src + 8));
-        return c;
-    }
-
-    internal static unsafe CmjGridReaderBridge.SmjCreateOptions* elf(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
+    internal static unsafe CmjGridReaderBridge.SmjCreateOptions* CopyCreateOptions(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
     {
         *(int*)c = *(int*)src;
         AssignString((ATL.CStringW*)((byte*)c + 4), (ATL.CStringW*)((byte*)src + 4));
@@ -871,7 +863,15 @@ internal partial class Module1
         return c;
     }
 
-    internal static CmjGridReaderBridge.CmjSheet.EmjCellType dwy(GridValueType type)
+    internal static unsafe CmjGridReaderBridge.SmjCreateOptions* AssignCreateOptions(CmjGridReaderBridge.SmjCreateOptions* c, CmjGridReaderBridge.SmjCreateOptions* src)
+    {
+        *(int*)c = *(int*)src;
+        AssignString((ATL.CStringW*)((byte*)c + 4), (ATL.CStringW*)((byte*)src + 4));
+        AssignString((ATL.CStringW*)((byte*)c + 8), (ATL.CStringW*)((byte*)src + 8));
+        return c;
+    }
+
+    internal static CmjGridReaderBridge.CmjSheet.EmjCellType ToCellType(GridValueType type)
     {
         int value = (int)type;
         // Values outside 0..10 map to the enum default instead of an undefined cell type.
@@ -883,13 +883,13 @@ internal partial class Module1
         return (CmjGridReaderBridge.CmjSheet.EmjCellType)value;
     }
 
-    internal static unsafe CmjGridReaderBridge.CmjSheet* dwz(CmjGridReaderBridge.CmjSheet* c, std.dn* spSheet)
+    internal static unsafe CmjGridReaderBridge.CmjSheet* MoveConstructSheet(CmjGridReaderBridge.CmjSheet* c, std.dn* spSheet)
     {
         MoveHolder((std.dn*)c, spSheet);
         return c;
     }
 
-    internal static unsafe CmjGridReaderBridge.EmjFormat dxq(ATL.CStringW* path)
+    internal static unsafe CmjGridReaderBridge.EmjFormat DetectFormat(ATL.CStringW* path)
     {
         var format = CmjGridReaderBridge.EmjFormat.Unknown;
         try
@@ -912,12 +912,12 @@ internal partial class Module1
         return format;
     }
 
-    internal static unsafe void dxv(std.xg* c)
+    internal static unsafe void DestroyContainer(std.xg* c)
     {
-        dyt((std.xl*)c);
+        Tidy((std.xl*)c);
     }
 
-    internal static unsafe std.xi* dxy(std.xi* c, std.xi* _Right)
+    internal static unsafe std.xi* MovePointer(std.xi* c, std.xi* _Right)
     {
         // The source's sheet pointer is taken and then cleared, so ownership moves to the
         // destination.
@@ -927,65 +927,65 @@ internal partial class Module1
         return c;
     }
 
-    internal static unsafe void dyb(std.xl* c)
+    internal static unsafe void DestroyContainer(std.xl* c)
     {
-        dyt(c);
+        Tidy(c);
     }
 
-    internal static unsafe void dyd(std.xm* c)
+    internal static unsafe void DestroyContainer(std.xm* c)
     {
-        dyv(c);
+        Tidy(c);
     }
 
-    internal static unsafe void dye(std.xo* c)
+    internal static unsafe void DestroyContainer(std.xo* c)
     {
-        dyw(c);
+        Tidy(c);
     }
 
-    internal static unsafe void dyg(std.xp* c)
+    internal static unsafe void DestroyContainer(std.xp* c)
     {
-        dzb(c);
+        Tidy(c);
     }
 
-    internal static unsafe void dyh(std.xr* c)
+    internal static unsafe void DestroyContainer(std.xr* c)
     {
-        dzc(c);
+        Tidy(c);
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void dyj(std.xi* c)
+    internal static unsafe void DestroyPointer(std.xi* c)
     {
         uint sheet = (uint)*(int*)c;
         if (sheet != 0u)
         {
-            dzg((CmjGridReaderBridge.CmjSheet*)sheet, 1u);
+            DeleteSheet((CmjGridReaderBridge.CmjSheet*)sheet, 1u);
         }
     }
 
-    internal static unsafe ATL.CStringW* dym(std.jg* c, ATL.CStringW* e)
+    internal static unsafe ATL.CStringW* PushBack(std.jg* c, ATL.CStringW* e)
     {
         uint last = (uint)*(int*)((byte*)c + 4);
-        // Spare capacity lets the element be built in place. A full buffer goes to dzi.
+        // Spare capacity lets the element be built in place. A full buffer goes to EmplaceReallocate.
         if ((int)last != *(int*)((byte*)c + 8))
         {
-            return dzh(c, e);
+            return EmplaceBack(c, e);
         }
 
-        return dzi(c, last, e);
+        return EmplaceReallocate(c, last, e);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dyx(std.xe* c)
+    internal static unsafe bool NeedsRehash(std.xe* c)
     {
         float maxLoadFactor = *(float*)c;
         float size = (float)(double)(uint)(*(int*)((byte*)c + 8) + 1);
         float bucketCount = (float)(double)(uint)*(int*)((byte*)c + 28);
-        // This is the same load check as dvd: it returns true when one more element would exceed
-        // the maximum load factor.
+        // This is the same load check as NeedsRehash(std.wb*): it returns true when one more element
+        // would exceed the maximum load factor.
         return maxLoadFactor < (double)size / bucketCount;
     }
 
-    internal static unsafe std.xz* dyy(std.xe* c, uint _Hashval, std.xz* _Insert_before, std.xz* _Newnode)
+    internal static unsafe std.xz* InsertNodeBefore(std.xe* c, uint _Hashval, std.xz* _Insert_before, std.xz* _Newnode)
     {
         var prevSlot = (std.xz*)((byte*)_Insert_before + 4);
         var prev = (std.xz*)*(int*)prevSlot;
@@ -1016,7 +1016,7 @@ internal partial class Module1
         return _Newnode;
     }
 
-    internal static unsafe void dwr(CmjGridReaderBridge* c, CmjCliObjectHolder* pTaskHolder)
+    internal static unsafe void OnGridReaderTaskCompleted(CmjGridReaderBridge* c, CmjCliObjectHolder* pTaskHolder)
     {
         RaiseTaskEvent(pTaskHolder, EmjEventId.GridReaderTaskCompleted, &c->EventHandlers, &c->EventContexts);
     }
@@ -1025,7 +1025,7 @@ internal partial class Module1
     /// Loads the conversion library so that the first conversion does not wait for it; false when
     /// it cannot be loaded.
     /// </summary>
-    internal static bool dwg()
+    internal static bool LoadConversionLibrary()
     {
         try
         {
@@ -1041,39 +1041,39 @@ internal partial class Module1
     /// <summary>
     /// Deletes a converter bridge: its holder is released, and its 4 bytes when bit 0 of flags is set.
     /// </summary>
-    internal static unsafe void dwo(CmjFormatConverterBridge* c, uint flags)
+    internal static unsafe void DeleteFormatConverter(CmjFormatConverterBridge* c, uint flags)
     {
-        bpm((std.dn*)c, 0);
+        ResetPointer((std.dn*)c, 0);
         if ((flags & 1u) != 0u)
         {
             delete(c, 4u);
         }
     }
 
-    internal static unsafe void dzg(CmjGridReaderBridge.CmjSheet* c, uint flags)
+    internal static unsafe void DeleteSheet(CmjGridReaderBridge.CmjSheet* c, uint flags)
     {
-        bpm((std.dn*)c, 0);
+        ResetPointer((std.dn*)c, 0);
         if ((flags & 1u) != 0u)
         {
             delete(c, 4u);
         }
     }
 
-    internal static unsafe void djz(SmjCCLItemInfo* c)
+    internal static unsafe void DestroyCclItemInfo(SmjCCLItemInfo* c)
     {
-        egb(&c->Id);
-        egb(&c->Name);
-        egb(&c->ParentId);
-        egb(&c->Url);
+        DestroyString(&c->Id);
+        DestroyString(&c->Name);
+        DestroyString(&c->ParentId);
+        DestroyString(&c->Url);
     }
 
     /// <summary>
-    /// Move-constructs c from A_0, which is left empty.
+    /// Move-constructs c from other, which is left empty.
     /// </summary>
-    internal static unsafe SmjCCLItemInfo* eky(SmjCCLItemInfo* c, SmjCCLItemInfo* A_0)
+    internal static unsafe SmjCCLItemInfo* MoveConstructCclItemInfo(SmjCCLItemInfo* c, SmjCCLItemInfo* other)
     {
-        *c = *A_0;
-        *A_0 = default(SmjCCLItemInfo);
+        *c = *other;
+        *other = default(SmjCCLItemInfo);
         return c;
     }
 }

@@ -28,7 +28,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void RegisterAtExit()
 	{
-		_atexit_m((delegate*<void>)(&bhs));
+		_atexit_m((delegate*<void>)(&OnModuleExit));
 	}
 
 	internal unsafe static CmjAddInUi* CopyAddInUi(CmjAddInUi* self, CmjAddInUi* other)
@@ -101,7 +101,7 @@ internal partial class Module1
 	{
 		// Character count shifted left by one gives the byte count. For example, 5 characters give
 		// 10 bytes.
-		uint byteCount = (uint)(egd((ATL.CSimpleStringW*)value) << 1);
+		uint byteCount = (uint)(GetStringLength((ATL.CSimpleStringW*)value) << 1);
 		byte* bytes = (byte*)GetStringBuffer((ATL.CSimpleStringW*)value);
 		// 2166136261 is the FNV offset basis and 16777619 is the FNV prime. XOR comes before
 		// multiply, which makes this the 1a variant. Hashing an empty string returns the offset
@@ -116,13 +116,13 @@ internal partial class Module1
 
 	internal unsafe static SmjZapTopicInfo* CopyZapTopicInfo(SmjZapTopicInfo* self, SmjZapTopicInfo* info)
 	{
-		bio(self, info);
+		ConstructZapTopicInfo(self, info);
 		return self;
 	}
 
 	internal unsafe static SmjCaptureItemInfo* CopyCaptureItemInfo(SmjCaptureItemInfo* self, SmjCaptureItemInfo* itemInfo)
 	{
-		biw(self, itemInfo);
+		ConstructCaptureItemInfo(self, itemInfo);
 		return self;
 	}
 
@@ -172,7 +172,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsLockedBy(SmjRemoteMmLockInfo* self, ATL.CStringW* userId)
 	{
-		return *(int*)((nint)self + 20) == 2 && egf((ATL.CStringW*)((nint)self + 12), GetStringBuffer((ATL.CSimpleStringW*)userId)) == 0;
+		return *(int*)((nint)self + 20) == 2 && CompareString((ATL.CStringW*)((nint)self + 12), GetStringBuffer((ATL.CSimpleStringW*)userId)) == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -265,7 +265,7 @@ internal partial class Module1
 	internal unsafe static SmjLicenseInfo.SmjProduct* InitProduct(SmjLicenseInfo.SmjProduct* self)
 	{
 		*(sbyte*)self = 0;
-		efy((ATL.CStringW*)((nint)self + 4));
+		ConstructString((ATL.CStringW*)((nint)self + 4));
 		return self;
 	}
 
@@ -283,26 +283,26 @@ internal partial class Module1
 
 	internal unsafe static void DestroyProduct(SmjLicenseInfo.SmjProduct* self)
 	{
-		egb((ATL.CStringW*)((nint)self + 4));
+		DestroyString((ATL.CStringW*)((nint)self + 4));
 	}
 
 	internal unsafe static SmjLicenseInfo.SmjProduct* InitProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
 		*(byte*)self = *(byte*)source;
-		efy((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
+		ConstructString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
 		return self;
 	}
 
 	internal unsafe static SmjLicenseInfo.SmjProduct* CopyProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
 		*(byte*)self = *(byte*)source;
-		efy((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
+		ConstructString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
 		return self;
 	}
 
 	/// <summary>
 	/// Assignment goes through AssignString because the target string already exists. The Init overloads use
-	/// efy because they build a new string.
+	/// ConstructString because they build a new string.
 	/// </summary>
 	internal unsafe static SmjLicenseInfo.SmjProduct* AssignProduct(SmjLicenseInfo.SmjProduct* self, SmjLicenseInfo.SmjProduct* source)
 	{
@@ -320,7 +320,7 @@ internal partial class Module1
 
 	internal unsafe static SmjCoeditResourceMetadataInfo* CopyCoeditResourceMetadataInfo(SmjCoeditResourceMetadataInfo* self, SmjCoeditResourceMetadataInfo* source)
 	{
-		bko(self, source);
+		ConstructCoeditResourceMetadataInfo(self, source);
 		return self;
 	}
 
@@ -711,7 +711,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroyContainer(std.dk* self)
 	{
-		bni(self);
+		Tidy(self);
 	}
 
 	internal unsafe static void DestroyContainer(std.dl* self)
@@ -721,17 +721,17 @@ internal partial class Module1
 
 	internal unsafe static void DestroyContainer(std.dm* self)
 	{
-		bnn(self);
+		Tidy(self);
 	}
 
 	internal unsafe static void DestroyContainer(std.de* self)
 	{
-		bno(self);
+		Tidy(self);
 	}
 
 	/// <summary>
-	/// Starts with all three pointers null, so that if bng fails, the vector is left empty rather
-	/// than holding garbage.
+	/// Starts with all three pointers null, so that if ConstructFromRange fails, the vector is left
+	/// empty rather than holding garbage.
 	/// </summary>
 	internal unsafe static std.de* CopyVector(std.de* self, std.de* other)
 	{
@@ -741,26 +741,26 @@ internal partial class Module1
 		std.de* last = (std.de*)((nint)other + 4);
 		// Elements are 16 bytes, so the byte span shifted right by 4 gives the element count. For
 		// example, a span of 48 bytes holds 3 elements.
-		bng(self, (uint)(*(int*)last - *(int*)other >> 4), (SmjCaptureDestinationInfo**)other, (SmjCaptureDestinationInfo**)last);
+		ConstructFromRange(self, (uint)(*(int*)last - *(int*)other >> 4), (SmjCaptureDestinationInfo**)other, (SmjCaptureDestinationInfo**)last);
 		return self;
 	}
 
 	internal unsafe static void DestroyContainer(std.dp* self)
 	{
-		bnp(self);
+		Tidy(self);
 	}
 
 	internal unsafe static void DestroyContainer(std.dq* self)
 	{
-		bnq(self);
+		Tidy(self);
 	}
 
 	/// <summary>
-	/// Frees the list's nodes through bnx, then frees the 16-byte head node.
+	/// Frees the list's nodes through FreeNodes, then frees the 16-byte head node.
 	/// </summary>
 	internal unsafe static void FreeHeadNode(std.dl* self)
 	{
-		bnx((std.el*)self, (std.ek*)*(int*)self);
+		FreeNodes((std.el*)self, (std.ek*)*(int*)self);
 		delete((void*)*(int*)self, 16u);
 	}
 
@@ -804,14 +804,14 @@ internal partial class Module1
 
 	/// <summary>
 	/// The limit 89478485 is 0xFFFFFFFF divided by 48. Any larger count would overflow count * 48
-	/// in 32 bits, so bij is raised instead. The other Allocate overloads use the same rule with
-	/// their own element size: 28, 4, 16 or 20 bytes.
+	/// in 32 bits, so ThrowBadArrayNewLength is raised instead. The other Allocate overloads use the
+	/// same rule with their own element size: 28, 4, 16 or 20 bytes.
 	/// </summary>
 	internal unsafe static std.ei* Allocate(std.em* self, uint count)
 	{
 		if (count > 89478485u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count * 48u;
 		void* buffer;
@@ -838,7 +838,7 @@ internal partial class Module1
 		uint buffer = (uint)(*(int*)self);
 		if (buffer != 0u)
 		{
-			bno(buffer);
+			Tidy(buffer);
 		}
 	}
 
@@ -846,7 +846,7 @@ internal partial class Module1
 	{
 		if (count > 153391689u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count * 28u;
 		void* buffer;
@@ -869,14 +869,14 @@ internal partial class Module1
 	{
 		// Constructs the new element at the end pointer at +4, then advances that pointer by one
 		// 16-byte element. The caller must make sure capacity remains.
-		biz((SmjCaptureDestinationInfo*)*(int*)((nint)self + 4), value);
+		ConstructCaptureDestinationInfo((SmjCaptureDestinationInfo*)*(int*)((nint)self + 4), value);
 		*(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 16;
 	}
 
 	internal unsafe static void DeallocateNode(std.em* allocator, std.ei* node)
 	{
 		// Destroys the value stored at +8 in the node, then frees the whole 48-byte node.
-		bpc((std.eb*)((nint)node + 8));
+		DestroyCclItemInfo((std.eb*)((nint)node + 8));
 		delete((void*)node, 48u);
 	}
 
@@ -884,7 +884,7 @@ internal partial class Module1
 	{
 		if (count > 1073741823u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count << 2;
 		void* buffer;
@@ -936,7 +936,7 @@ internal partial class Module1
 	{
 		if (count > 1073741823u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count << 2;
 		void* buffer;
@@ -970,7 +970,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool CompareKeys(std.eg* self, ATL.CStringW* key1, ATL.CStringW* key2)
 	{
-		return egf(key1, GetStringBuffer((ATL.CSimpleStringW*)key2)) != 0;
+		return CompareString(key1, GetStringBuffer((ATL.CSimpleStringW*)key2)) != 0;
 	}
 
 	/// <summary>
@@ -982,10 +982,10 @@ internal partial class Module1
 	{
 		uint totalBytes = byteCount + 35u;
 		// If adding 35 wraps past the top of the 32-bit range, the total becomes smaller than the
-		// request. bij is raised in that case.
+		// request. ThrowBadArrayNewLength is raised in that case.
 		if (totalBytes <= byteCount)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		void* raw = @new(totalBytes);
 		if (raw == null)
@@ -1011,7 +1011,7 @@ internal partial class Module1
 	{
 		if (count > 268435455u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count * 16u;
 		void* buffer;
@@ -1034,7 +1034,7 @@ internal partial class Module1
 	{
 		if (count > 214748364u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count * 20u;
 		void* buffer;
@@ -1055,19 +1055,19 @@ internal partial class Module1
 
 	internal unsafe static void DestroyValue(std.ef* self)
 	{
-		bpc((std.eb*)self);
+		DestroyCclItemInfo((std.eb*)self);
 	}
 
 	internal unsafe static void DestroyValue(std.eb* self)
 	{
-		bpc(self);
+		DestroyCclItemInfo(self);
 	}
 
 	internal unsafe static SmjCaptureDestinationInfo* Allocate(std.ea* self, uint count)
 	{
 		if (count > 268435455u)
 		{
-			bij();
+			ThrowBadArrayNewLength();
 		}
 		uint byteCount = count * 16u;
 		void* buffer;
@@ -1102,7 +1102,7 @@ internal partial class Module1
 		// bridge takes ownership. Only one object owns the holder at any time.
 		CmjCliObjectHolder* holder = (CmjCliObjectHolder*)*(int*)source;
 		*(int*)source = 0;
-		bpm((std.dn*)((nint)self + 4), holder);
+		ResetPointer((std.dn*)((nint)self + 4), holder);
 		return self;
 	}
 
@@ -1264,7 +1264,7 @@ internal partial class Module1
 	/// <summary>
 	/// The module-exit routine: releases the UI host and the callback registry.
 	/// </summary>
-	internal unsafe static void bhs()
+	internal unsafe static void OnModuleExit()
 	{
 		UninitializeUiHost();
 		CmjWildcatCallbackRegistry* registry = s_pCallbackRegistry;
@@ -1287,7 +1287,7 @@ internal partial class Module1
 	/// Points the owning holder pointer at holder. The old holder is reset, its handle freed and its
 	/// 12 bytes given back.
 	/// </summary>
-	internal unsafe static void bpm(std.dn* self, CmjCliObjectHolder* holder)
+	internal unsafe static void ResetPointer(std.dn* self, CmjCliObjectHolder* holder)
 	{
 		CmjCliObjectHolder* previous = (CmjCliObjectHolder*)*(int*)self;
 		*(int*)self = (int)holder;
@@ -1299,9 +1299,9 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void bpm(std.dn* self, int holder)
+	internal unsafe static void ResetPointer(std.dn* self, int holder)
 	{
-		bpm(self, (CmjCliObjectHolder*)holder);
+		ResetPointer(self, (CmjCliObjectHolder*)holder);
 	}
 
 	/// <summary>
@@ -1339,26 +1339,26 @@ internal partial class Module1
 
 	private unsafe static void ConstructStringPair(void* self, void* source)
 	{
-		efy((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
-		efy((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)source + 8));
+		ConstructString((ATL.CStringW*)((nint)self + 4), (ATL.CStringW*)((nint)source + 4));
+		ConstructString((ATL.CStringW*)((nint)self + 8), (ATL.CStringW*)((nint)source + 8));
 	}
 
-	internal unsafe static void bio(SmjZapTopicInfo* self, SmjZapTopicInfo* info)
+	internal unsafe static void ConstructZapTopicInfo(SmjZapTopicInfo* self, SmjZapTopicInfo* info)
 	{
 		ConstructStringPair(self, info);
 	}
 
-	internal unsafe static void biw(SmjCaptureItemInfo* self, SmjCaptureItemInfo* itemInfo)
+	internal unsafe static void ConstructCaptureItemInfo(SmjCaptureItemInfo* self, SmjCaptureItemInfo* itemInfo)
 	{
 		ConstructStringPair(self, itemInfo);
 	}
 
-	internal unsafe static void bko(SmjCoeditResourceMetadataInfo* self, SmjCoeditResourceMetadataInfo* source)
+	internal unsafe static void ConstructCoeditResourceMetadataInfo(SmjCoeditResourceMetadataInfo* self, SmjCoeditResourceMetadataInfo* source)
 	{
 		ConstructStringPair(self, source);
 	}
 
-	internal unsafe static void biz(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
+	internal unsafe static void ConstructCaptureDestinationInfo(SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* info)
 	{
 		ConstructStringPair(self, info);
 		*(byte*)((nint)self + 12) = *(byte*)((nint)info + 12);

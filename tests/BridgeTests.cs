@@ -66,21 +66,21 @@ public unsafe class BridgeTests
         File.WriteAllText(Path.Combine(folder, "data.csv"), "a,b\n1,2\n");
         File.WriteAllBytes(Path.Combine(folder, "book"), new byte[] { 0x50, 0x4B, 0x03, 0x04, 0 });
         File.WriteAllText(Path.Combine(folder, "notes"), "plain text");
-        Assert.Equal(CmjGridReaderBridge.EmjFormat.Csv, Module1.dxq(ModuleTests.NewString(Path.Combine(folder, "data.csv"))));
-        Assert.Equal(CmjGridReaderBridge.EmjFormat.Excel, Module1.dxq(ModuleTests.NewString(Path.Combine(folder, "book"))));
-        Assert.Equal(CmjGridReaderBridge.EmjFormat.Unknown, Module1.dxq(ModuleTests.NewString(Path.Combine(folder, "notes"))));
-        Assert.Equal(CmjGridReaderBridge.EmjFormat.Unknown, Module1.dxq(ModuleTests.NewString(Path.Combine(folder, "missing"))));
+        Assert.Equal(CmjGridReaderBridge.EmjFormat.Csv, Module1.DetectFormat(ModuleTests.NewString(Path.Combine(folder, "data.csv"))));
+        Assert.Equal(CmjGridReaderBridge.EmjFormat.Excel, Module1.DetectFormat(ModuleTests.NewString(Path.Combine(folder, "book"))));
+        Assert.Equal(CmjGridReaderBridge.EmjFormat.Unknown, Module1.DetectFormat(ModuleTests.NewString(Path.Combine(folder, "notes"))));
+        Assert.Equal(CmjGridReaderBridge.EmjFormat.Unknown, Module1.DetectFormat(ModuleTests.NewString(Path.Combine(folder, "missing"))));
     }
 
     [Fact]
     public void RtfOptionsForFormatsZeroAndOneOnly()
     {
-        SmjConversionOptions* options = Module1.dwb((SmjConversionOptions*)Module1.@new(1u));
+        SmjConversionOptions* options = Module1.InitConversionOptions((SmjConversionOptions*)Module1.@new(1u));
         Assert.False(((RTFConversionOptions)Module1.ToIConversionOptions(options, (ConversionFormat)0)).RemoveFields);
         *(byte*)options = 1;
         Assert.True(((RTFConversionOptions)Module1.ToIConversionOptions(options, (ConversionFormat)1)).RemoveFields);
         Assert.Null(Module1.ToIConversionOptions(options, (ConversionFormat)2));
-        Assert.True(Module1.dwg());
+        Assert.True(Module1.LoadConversionLibrary());
     }
 
     [Fact]
@@ -105,13 +105,13 @@ public unsafe class BridgeTests
         }
         *(int*)(bridge + 92) = (int)Module1.InitObjectHolder((CmjCliObjectHolder*)Module1.@new(12u), client, true);
 
-        Assert.False(Module1.dud((CmjRemoteSocketBridge*)bridge));
+        Assert.False(Module1.IsConnected((CmjRemoteSocketBridge*)bridge));
         client.Connect("127.0.0.1", port);
         Assert.Equal(1, connectedCount);
-        Assert.True(Module1.dud((CmjRemoteSocketBridge*)bridge));
+        Assert.True(Module1.IsConnected((CmjRemoteSocketBridge*)bridge));
 
-        Module1.duo((CmjRemoteSocketBridge*)bridge);
-        Assert.False(Module1.dud((CmjRemoteSocketBridge*)bridge));
+        Module1.DestroyRemoteSocketBridge((CmjRemoteSocketBridge*)bridge);
+        Assert.False(Module1.IsConnected((CmjRemoteSocketBridge*)bridge));
         Assert.Equal(0, *(int*)(bridge + 4));
         client.Connect("127.0.0.1", port);
         Assert.Equal(1, connectedCount);

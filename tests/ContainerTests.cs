@@ -82,13 +82,13 @@ public unsafe class ContainerTests
     public void ItemInfoVectorGrowsPastItsCapacityAndKeepsItsItems()
     {
         std.vn* vector = (std.vn*)Module1.@new(12u);
-        Module1.dtf(vector, 1u);
+        Module1.ReserveCapacity(vector, 1u);
         SmjCCLItemInfo* item = (SmjCCLItemInfo*)Module1.@new(40u);
         for (int index = 0; index < 4; index++)
         {
             Module1.SetString(&item->Id, "id" + index);
             item->Size = index;
-            Module1.dsc(vector, item);
+            Module1.PushBack(vector, item);
         }
         SmjCCLItemInfo* first = (SmjCCLItemInfo*)*(int*)vector;
         Assert.Equal(160, *((int*)vector + 1) - (int)first);
@@ -98,7 +98,7 @@ public unsafe class ContainerTests
             Assert.Equal("id" + index, Text(&first[index].Id));
             Assert.Equal(index, first[index].Size);
         }
-        Module1.dry(vector);
+        Module1.DestroyContainer(vector);
         Assert.Equal(0, *(int*)vector);
     }
 
@@ -106,7 +106,7 @@ public unsafe class ContainerTests
     public void AtlMapKeepsItsThresholdsAndReusesARemovedNode()
     {
         ATL.vq* map = (ATL.vq*)Module1.@new(48u);
-        Module1.drs(map, 17u, 0.75f, 0.25f, 2.25f, 10u);
+        Module1.ConstructAtlMap(map, 17u, 0.75f, 0.25f, 2.25f, 10u);
         Assert.Equal(38, *((int*)map + 6));
         Assert.Equal(0, *((int*)map + 7));
 
@@ -119,7 +119,7 @@ public unsafe class ContainerTests
             byte* node = block + 4 + 16 * index;
             ATL.CStringW* key = Module1.SetString((ATL.CStringW*)node, "key" + index);
             *(int*)(node + 4) = index + 100;
-            uint hash = Module1.dsv(Module1.GetStringBuffer((ATL.CSimpleStringW*)key));
+            uint hash = Module1.HashString(Module1.GetStringBuffer((ATL.CSimpleStringW*)key));
             *(uint*)(node + 12) = hash;
             *(int*)(node + 8) = bins[hash % 17u];
             bins[hash % 17u] = (int)node;
@@ -132,11 +132,11 @@ public unsafe class ContainerTests
             link = (int*)(*link + 8);
         }
         *link = *(int*)(block + 12);
-        Module1.dsr(map, (ATL.vq.CNode*)(block + 4));
+        Module1.FreeNode(map, (ATL.vq.CNode*)(block + 4));
         Assert.Equal((int)(block + 4), *((int*)map + 11));
         Assert.Equal(1, *((int*)map + 1));
 
-        Module1.dso(map, 23u);
+        Module1.Rehash(map, 23u);
         Assert.Equal(23, *((int*)map + 2));
         int* position = (int*)Module1.@new(4u);
         bins = (int*)*(int*)map;
@@ -144,9 +144,9 @@ public unsafe class ContainerTests
         {
             *position = bins[bin];
         }
-        Assert.Equal(101, *Module1.drw(map, (__POSITION**)position));
+        Assert.Equal(101, *Module1.GetNextValue(map, (__POSITION**)position));
         Assert.Equal(0, *position);
-        Assert.Throws<COleException>(() => Module1.drw(map, (__POSITION**)position));
+        Assert.Throws<COleException>(() => Module1.GetNextValue(map, (__POSITION**)position));
     }
 
     private sealed class Disposable : IDisposable
@@ -176,7 +176,7 @@ public unsafe class ContainerTests
         Module1.MoveHolder((std.dn*)slots, (std.dn*)(slots + 2));
         Assert.Equal(0x1234, slots[1]);
         Assert.Equal(0, slots[2]);
-        Module1.bpm((std.dn*)slots, 0);
+        Module1.ResetPointer((std.dn*)slots, 0);
         Assert.Equal(1, owned.Count);
         Assert.Equal(0, slots[0]);
     }

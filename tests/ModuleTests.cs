@@ -19,7 +19,7 @@ public unsafe class ModuleTests
     [Fact]
     public void HashStringIsFnv1aOverTheUtf16Bytes()
     {
-        ATL.CStringW* text = Module1.efy((ATL.CStringW*)Module1.@new(4u));
+        ATL.CStringW* text = Module1.ConstructString((ATL.CStringW*)Module1.@new(4u));
         Assert.Equal(2166136261u, Module1.HashString(null, text));
         Module1.AssignString(text, NewString("ab"));
         Assert.Equal(2174188438u, Module1.HashString(null, text));

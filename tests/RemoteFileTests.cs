@@ -85,13 +85,13 @@ public unsafe class RemoteFileTests
         ATL.CStringW* drive = ModuleTests.NewString("drive1");
         ATL.CStringW* path = ModuleTests.NewString(destination);
 
-        Assert.True(Module1.drj(bridge, drive, ModuleTests.NewString("small"), path, cancelFlag));
+        Assert.True(Module1.OneDriveCopyDriveItemToLocal(bridge, drive, ModuleTests.NewString("small"), path, cancelFlag));
         Assert.Equal("contents", File.ReadAllText(destination));
-        Assert.False(Module1.drj(bridge, drive, ModuleTests.NewString("missing"), path, cancelFlag));
-        Assert.False(Module1.drj(New<CmjOneDriveFileBridge>(), drive, ModuleTests.NewString("small"), path, cancelFlag));
+        Assert.False(Module1.OneDriveCopyDriveItemToLocal(bridge, drive, ModuleTests.NewString("missing"), path, cancelFlag));
+        Assert.False(Module1.OneDriveCopyDriveItemToLocal(New<CmjOneDriveFileBridge>(), drive, ModuleTests.NewString("small"), path, cancelFlag));
 
         *(byte*)cancelFlag = 1;
-        Assert.False(Module1.drj(bridge, drive, ModuleTests.NewString("large"), path, cancelFlag));
+        Assert.False(Module1.OneDriveCopyDriveItemToLocal(bridge, drive, ModuleTests.NewString("large"), path, cancelFlag));
     }
 
     [Fact]
@@ -141,7 +141,7 @@ public unsafe class RemoteFileTests
         Module1.SetString(&item->Name, "name");
         item->Size = 42;
         SmjCCLItemInfo* copy = Module1.ConstructCclItemInfo(New<SmjCCLItemInfo>(), item);
-        Module1.egb(&item->Name);
+        Module1.DestroyString(&item->Name);
         Assert.True(Module1.IsCclItemValid(copy));
         Assert.Equal(42, copy->Size);
     }
@@ -157,8 +157,8 @@ public unsafe class RemoteFileTests
         Assert.False(Module1.IsShareLinkItemAddress(ModuleTests.NewString("https://example.com/w/g/abc"), false));
         Assert.True(Module1.IsSiteAddress(ModuleTests.NewString("https://example.com/sites/team"), 1000));
         Assert.False(Module1.IsSiteAddress(ModuleTests.NewString("ftp://example.com/sites/team"), 1000));
-        Assert.True(Module1.dtm(ModuleTests.NewString("report.DOCX")));
-        Assert.False(Module1.dtm(ModuleTests.NewString("map.txt")));
+        Assert.True(Module1.IsSupportedByWebAppClient(ModuleTests.NewString("report.DOCX")));
+        Assert.False(Module1.IsSupportedByWebAppClient(ModuleTests.NewString("map.txt")));
     }
 
     [Fact]
@@ -177,10 +177,10 @@ public unsafe class RemoteFileTests
                 stream.Write(response, 0, response.Length);
             }
         });
-        Assert.True(Module1.dts(ModuleTests.NewString(address)));
+        Assert.True(Module1.CanConnectToServer(ModuleTests.NewString(address)));
         server.Wait(10000);
         listener.Stop();
-        Assert.False(Module1.dts(ModuleTests.NewString(address)));
-        Assert.False(Module1.dts(ModuleTests.NewString("no address")));
+        Assert.False(Module1.CanConnectToServer(ModuleTests.NewString(address)));
+        Assert.False(Module1.CanConnectToServer(ModuleTests.NewString("no address")));
     }
 }

@@ -66,19 +66,19 @@ internal partial class Module1
 {
     private static IntPtr s_emptyString;
 
-    internal static unsafe ATL.CStringW* efy(ATL.CStringW* self)
+    internal static unsafe ATL.CStringW* ConstructString(ATL.CStringW* self)
     {
         *(int*)self = 0;
         return self;
     }
 
-    internal static unsafe ATL.CStringW* efy(ATL.CStringW* self, ATL.CStringW* source)
+    internal static unsafe ATL.CStringW* ConstructString(ATL.CStringW* self, ATL.CStringW* source)
     {
         *(int*)self = 0;
-        return SetString(self, GetStringBuffer((ATL.CSimpleStringW*)source), egd((ATL.CSimpleStringW*)source));
+        return SetString(self, GetStringBuffer((ATL.CSimpleStringW*)source), GetStringLength((ATL.CSimpleStringW*)source));
     }
 
-    internal static unsafe void egb(ATL.CStringW* self)
+    internal static unsafe void DestroyString(ATL.CStringW* self)
     {
         int buffer = *(int*)self;
         *(int*)self = 0;
@@ -92,7 +92,7 @@ internal partial class Module1
     {
         if (self != source)
         {
-            SetString(self, GetStringBuffer((ATL.CSimpleStringW*)source), egd((ATL.CSimpleStringW*)source));
+            SetString(self, GetStringBuffer((ATL.CSimpleStringW*)source), GetStringLength((ATL.CSimpleStringW*)source));
         }
         return self;
     }
@@ -109,7 +109,7 @@ internal partial class Module1
             *(int*)(buffer - 4) = length;
             Buffer.MemoryCopy(text, (void*)buffer, 2L * length, 2L * length);
         }
-        egb(self);
+        DestroyString(self);
         *(int*)self = buffer;
         return self;
     }
@@ -124,10 +124,10 @@ internal partial class Module1
 
     internal static unsafe bool IsEmptyString(ATL.CSimpleStringW* self)
     {
-        return egd(self) == 0;
+        return GetStringLength(self) == 0;
     }
 
-    internal static unsafe int egd(ATL.CSimpleStringW* self)
+    internal static unsafe int GetStringLength(ATL.CSimpleStringW* self)
     {
         int buffer = *(int*)self;
         return buffer == 0 ? 0 : *(int*)(buffer - 4);
@@ -150,7 +150,7 @@ internal partial class Module1
     /// <summary>
     /// Ordinal comparison with a NUL-terminated string: negative, zero or positive.
     /// </summary>
-    internal static unsafe int egf(ATL.CStringW* self, char* other)
+    internal static unsafe int CompareString(ATL.CStringW* self, char* other)
     {
         char* text = GetStringBuffer((ATL.CSimpleStringW*)self);
         while (*text != 0 && *text == *other)
@@ -164,7 +164,7 @@ internal partial class Module1
     /// <summary>
     /// The node after pNode: the next one in its bin, else the first one of a later bin.
     /// </summary>
-    internal static unsafe ATL.vq.CNode* dsi(ATL.vq* c, ATL.vq.CNode* pNode)
+    internal static unsafe ATL.vq.CNode* FindNextNode(ATL.vq* c, ATL.vq.CNode* pNode)
     {
         int next = *(int*)((byte*)pNode + 8);
         uint bins = (uint)*(int*)((byte*)c + 8);
@@ -180,11 +180,11 @@ internal partial class Module1
     /// Moves every node into a new array of nBins bins and recomputes the thresholds; a table with
     /// no bins yet only takes the new count.
     /// </summary>
-    internal static unsafe void dso(ATL.vq* c, uint nBins)
+    internal static unsafe void Rehash(ATL.vq* c, uint nBins)
     {
         if (nBins == 0u)
         {
-            nBins = dsp(c, (uint)*(int*)((byte*)c + 4));
+            nBins = PickSize(c, (uint)*(int*)((byte*)c + 4));
         }
         uint oldBins = (uint)*(int*)((byte*)c + 8);
         if (nBins == oldBins)
@@ -210,13 +210,13 @@ internal partial class Module1
             *(int*)c = (int)ppNew;
         }
         *(int*)((byte*)c + 8) = (int)nBins;
-        dst(c);
+        UpdateRehashThresholds(c);
     }
 
     /// <summary>
     /// The smallest prime of at least 17 that keeps count elements at the optimal load.
     /// </summary>
-    internal static unsafe uint dsp(ATL.vq* c, uint count)
+    internal static unsafe uint PickSize(ATL.vq* c, uint count)
     {
         uint wanted = (uint)(count / *(float*)((byte*)c + 12));
         for (uint bins = Math.Max(17u, wanted); ; bins++)

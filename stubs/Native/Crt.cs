@@ -185,7 +185,7 @@ internal partial class Module1
         return Volatile.Read(ref atomic->m_value) != 0;
     }
 
-    internal static void bij()
+    internal static void ThrowBadArrayNewLength()
     {
         throw new std.bad_array_new_length();
     }

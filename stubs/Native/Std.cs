@@ -121,7 +121,7 @@ internal partial class Module1
 
     private static unsafe void DestroyString(byte* value)
     {
-        egb((ATL.CStringW*)value);
+        DestroyString((ATL.CStringW*)value);
     }
 
     /// <summary>
@@ -147,7 +147,7 @@ internal partial class Module1
     /// <summary>
     /// Builds the vector as a copy of count elements from *first up to *last.
     /// </summary>
-    internal static unsafe void bng(std.de* self, uint count, SmjCaptureDestinationInfo** first, SmjCaptureDestinationInfo** last)
+    internal static unsafe void ConstructFromRange(std.de* self, uint count, SmjCaptureDestinationInfo** first, SmjCaptureDestinationInfo** last)
     {
         if (count == 0u)
         {
@@ -155,7 +155,7 @@ internal partial class Module1
         }
         if (count > GetMaxSize(self))
         {
-            bij();
+            ThrowBadArrayNewLength();
         }
         ReserveCapacity(self, count);
         std.ev range;
@@ -168,37 +168,37 @@ internal partial class Module1
         *(int*)((byte*)self + 4) = *((int*)&range + 1);
     }
 
-    internal static unsafe void bno(std.de* self)
+    internal static unsafe void Tidy(std.de* self)
     {
         DestroyVector(self, 16u, &DestroyCaptureDestinationInfo);
     }
 
     private static unsafe void DestroyCaptureDestinationInfo(byte* info)
     {
-        egb((ATL.CStringW*)(info + 4));
-        egb((ATL.CStringW*)(info + 8));
+        DestroyString((ATL.CStringW*)(info + 4));
+        DestroyString((ATL.CStringW*)(info + 8));
     }
 
-    internal static unsafe void bno(uint vector)
+    internal static unsafe void Tidy(uint vector)
     {
-        bno((std.de*)vector);
+        Tidy((std.de*)vector);
     }
 
     /// <summary>
     /// Frees the nodes of a list of 16-byte nodes, all but the head.
     /// </summary>
-    internal static unsafe void bnx(std.el* allocator, std.ek* head)
+    internal static unsafe void FreeNodes(std.el* allocator, std.ek* head)
     {
         FreeNodes(head, 16u, null);
     }
 
-    internal static unsafe void bni(std.dk* self)
+    internal static unsafe void Tidy(std.dk* self)
     {
-        bnn((std.dm*)((byte*)self + 4));
+        Tidy((std.dm*)((byte*)self + 4));
         DestroyVector((byte*)self + 12, 4u, null);
     }
 
-    internal static unsafe void bnn(std.dm* self)
+    internal static unsafe void Tidy(std.dm* self)
     {
         void* head = (void*)*(int*)self;
         int node = *(int*)head;
@@ -213,53 +213,53 @@ internal partial class Module1
         *(int*)((byte*)self + 4) = 0;
     }
 
-    internal static unsafe void bnp(std.dp* self)
+    internal static unsafe void Tidy(std.dp* self)
     {
         DestroyList((byte*)self + 4, 28u, null);
         DestroyVector((byte*)self + 12, 4u, null);
     }
 
-    internal static unsafe void bnq(std.dq* self)
+    internal static unsafe void Tidy(std.dq* self)
     {
         DestroyList(self, 20u, &DestroyProductValue);
     }
 
     private static unsafe void DestroyProductValue(byte* value)
     {
-        egb((ATL.CStringW*)value);
+        DestroyString((ATL.CStringW*)value);
         DestroyProduct((SmjLicenseInfo.SmjProduct*)(value + 4));
     }
 
-    internal static unsafe void bpc(std.eb* self)
+    internal static unsafe void DestroyCclItemInfo(std.eb* self)
     {
-        djz((SmjCCLItemInfo*)self);
+        DestroyCclItemInfo((SmjCCLItemInfo*)self);
     }
 
-    internal static unsafe void dsj(std.vn* c)
+    internal static unsafe void Tidy(std.vn* c)
     {
         DestroyVector(c, 40u, &DestroyCclItemInfo);
     }
 
     private static unsafe void DestroyCclItemInfo(byte* item)
     {
-        djz((SmjCCLItemInfo*)item);
+        DestroyCclItemInfo((SmjCCLItemInfo*)item);
     }
 
     /// <summary>
     /// Inserts a copy of e at where into a full vector: a buffer of the grown capacity takes the
     /// new element and the old ones, moved, and the old buffer is given back.
     /// </summary>
-    internal static unsafe SmjCCLItemInfo* dsl(std.vn* c, uint where, SmjCCLItemInfo* e)
+    internal static unsafe SmjCCLItemInfo* EmplaceReallocate(std.vn* c, uint where, SmjCCLItemInfo* e)
     {
         int first = *(int*)c;
         int last = *(int*)((byte*)c + 4);
         uint size = (uint)(last - first) / 40u;
-        if (size == dth(c))
+        if (size == GetMaxSize(c))
         {
-            bij();
+            ThrowBadArrayNewLength();
         }
-        uint capacity = dtg(c, size + 1u);
-        SmjCCLItemInfo* buffer = dtk((std.vs*)c, capacity);
+        uint capacity = CalculateGrowth(c, size + 1u);
+        SmjCCLItemInfo* buffer = Allocate((std.vs*)c, capacity);
         SmjCCLItemInfo* inserted = (SmjCCLItemInfo*)((byte*)buffer + (where - (uint)first));
         ConstructCclItemInfo(inserted, e);
         std.vv range;
@@ -271,19 +271,19 @@ internal partial class Module1
             {
                 *((int*)&range + 1) += 40;
             }
-            dtj(&range, (SmjCCLItemInfo*)item);
+            EmplaceBackMove(&range, (SmjCCLItemInfo*)item);
         }
-        dsj(c);
+        Tidy(c);
         *(int*)c = (int)buffer;
         *(int*)((byte*)c + 4) = (int)buffer + (int)(size + 1u) * 40;
         *(int*)((byte*)c + 8) = (int)buffer + (int)capacity * 40;
         return inserted;
     }
 
-    internal static unsafe ATL.CStringW* dzh(std.jg* c, ATL.CStringW* e)
+    internal static unsafe ATL.CStringW* EmplaceBack(std.jg* c, ATL.CStringW* e)
     {
         ATL.CStringW* element = (ATL.CStringW*)*(int*)((byte*)c + 4);
-        efy(element, e);
+        ConstructString(element, e);
         *(int*)((byte*)c + 4) += 4;
         return element;
     }
@@ -291,7 +291,7 @@ internal partial class Module1
     /// <summary>
     /// Inserts a copy of e at where into a full vector of strings, growing it by half.
     /// </summary>
-    internal static unsafe ATL.CStringW* dzi(std.jg* c, uint where, ATL.CStringW* e)
+    internal static unsafe ATL.CStringW* EmplaceReallocate(std.jg* c, uint where, ATL.CStringW* e)
     {
         int* first = (int*)*(int*)c;
         uint size = (uint)(*(int*)((byte*)c + 4) - (int)first) / 4u;
@@ -299,7 +299,7 @@ internal partial class Module1
         capacity = Math.Max(size + 1u, capacity + capacity / 2u);
         int* buffer = (int*)Allocate((std.es*)c, capacity);
         uint offset = (where - (uint)first) / 4u;
-        efy((ATL.CStringW*)(buffer + offset), e);
+        ConstructString((ATL.CStringW*)(buffer + offset), e);
         for (uint index = 0u; index < size; index++)
         {
             buffer[index < offset ? index : index + 1u] = first[index];
@@ -314,33 +314,33 @@ internal partial class Module1
         return (ATL.CStringW*)(buffer + offset);
     }
 
-    internal static unsafe void dyt(std.xl* c)
+    internal static unsafe void Tidy(std.xl* c)
     {
-        dyv((std.xm*)((byte*)c + 4));
-        dyw((std.xo*)((byte*)c + 12));
+        Tidy((std.xm*)((byte*)c + 4));
+        Tidy((std.xo*)((byte*)c + 12));
     }
 
-    internal static unsafe void dyv(std.xm* c)
+    internal static unsafe void Tidy(std.xm* c)
     {
         DestroyList(c, 16u, &DestroyString);
     }
 
-    internal static unsafe void dyw(std.xo* c)
+    internal static unsafe void Tidy(std.xo* c)
     {
         DestroyVector(c, 4u, null);
     }
 
-    internal static unsafe void dzb(std.xp* c)
+    internal static unsafe void Tidy(std.xp* c)
     {
         DestroyVector(c, 4u, &DestroySheetPointer);
     }
 
     private static unsafe void DestroySheetPointer(byte* sheet)
     {
-        dyj((std.xi*)sheet);
+        DestroyPointer((std.xi*)sheet);
     }
 
-    internal static unsafe void dzc(std.xr* c)
+    internal static unsafe void Tidy(std.xr* c)
     {
         DestroyVector(c, 4u, &DestroyString);
     }
@@ -348,7 +348,7 @@ internal partial class Module1
     /// <summary>
     /// Empties the map: every node but the list head is freed, and every bucket points at the head.
     /// </summary>
-    internal static unsafe void duv(std.wb* c)
+    internal static unsafe void Clear(std.wb* c)
     {
         if (*(int*)((byte*)c + 8) == 0)
         {
@@ -365,13 +365,13 @@ internal partial class Module1
 
     private static unsafe void DestroySocketValue(byte* value)
     {
-        dvq((std.wt*)(value + 4));
+        DestroyValue((std.wt*)(value + 4));
     }
 
     /// <summary>
     /// FNV-1a over the four bytes of the key.
     /// </summary>
-    internal static unsafe uint cbf(int* key)
+    internal static unsafe uint HashKey(int* key)
     {
         uint hash = 2166136261u;
         for (int index = 0; index < 4; index++)
@@ -384,7 +384,7 @@ internal partial class Module1
     /// <summary>
     /// Takes the node out of its bucket's first and last entries.
     /// </summary>
-    internal static unsafe void dvp(std.wb* c, std.wo* _Plist, uint _Bucket)
+    internal static unsafe void RemoveFromBucket(std.wb* c, std.wo* _Plist, uint _Bucket)
     {
         int* bucket = (int*)*(int*)((byte*)c + 12) + _Bucket * 2u;
         if (bucket[1] == (int)_Plist)
@@ -408,28 +408,28 @@ internal partial class Module1
     /// <summary>
     /// Unlinks the node from the list, frees it and gives the node after it.
     /// </summary>
-    internal static unsafe std.wo* dvl(std.wj* c, std.wo* _Pnode)
+    internal static unsafe std.wo* EraseNode(std.wj* c, std.wo* _Pnode)
     {
         int next = *(int*)_Pnode;
         int prev = *(int*)((byte*)_Pnode + 4);
         *(int*)prev = next;
         *(int*)(next + 4) = prev;
-        dvr((std.wn*)c, _Pnode);
+        DeallocateNode((std.wn*)c, _Pnode);
         *(int*)((byte*)c + 4) -= 1;
         return (std.wo*)next;
     }
 
-    internal static unsafe void dvq(std.wt* c)
+    internal static unsafe void DestroyValue(std.wt* c)
     {
-        bpm((std.dn*)c, 0);
+        ResetPointer((std.dn*)c, 0);
     }
 
-    internal static unsafe void dva(std.wh* c)
+    internal static unsafe void Tidy(std.wh* c)
     {
         DestroyVector(c, 4u, null);
     }
 
-    internal static unsafe void dvb(std.wj* c)
+    internal static unsafe void Tidy(std.wj* c)
     {
         DestroyList(c, 20u, &DestroySocketValue);
     }
