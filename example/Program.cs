@@ -41,7 +41,7 @@ internal static class Program
         bool downloaded = Module1.OneDriveCopyDriveItemToLocal(bridge, NewString(args[1]), NewString(args[2]), NewString(args[3]), cancelFlag);
         Console.WriteLine("downloaded: " + downloaded + ", " + (File.Exists(args[3]) ? new FileInfo(args[3]).Length + " bytes at " + args[3] : "no file"));
 
-        Module1.ResetPointer((std.dn*)((byte*)bridge + 4), 0);
+        Module1.ResetPointer((std.unique_ptr_CmjCliObjectHolder*)((byte*)bridge + 4), 0);
         Module1.UninitializeUiHost();
         return downloaded ? 0 : 1;
     }

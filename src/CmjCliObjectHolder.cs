@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 /// gcroot slot of a CancellationTokenSource: the 4-byte IntPtr form of a GCHandle.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-struct fv
+struct gcroot_CancellationTokenSource
 {
     private Int32 m_handle;
 };
@@ -15,7 +15,7 @@ struct fv
 /// gcroot slot of a Task.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-struct fw
+struct gcroot_Task
 {
     private Int32 m_handle;
 };
@@ -24,7 +24,7 @@ struct fw
 /// gcroot slot of any managed object.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-struct fx
+struct gcroot_Object
 {
     private Int32 m_handle;
 };
@@ -36,7 +36,7 @@ struct fx
 struct CmjCliObjectHolder
 {
     [FieldOffset(4)]
-    internal fx Root;
+    internal gcroot_Object Root;
 };
 
 /// <summary>

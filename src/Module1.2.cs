@@ -25,7 +25,7 @@ internal partial class Module1
 
         try
         {
-            var place = (OneDrivePlace)GetObjectTarget((fx*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
+            var place = (OneDrivePlace)GetObjectTarget((gcroot_Object*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
             CancellationTokenSource ctSource = new CancellationTokenSource();
             CancellationToken ctToken = ctSource.Token;
             var task = place.DownloadCCLFileAsync(new string(GetStringBuffer((ATL.CSimpleStringW*)driveId)), new string(GetStringBuffer((ATL.CSimpleStringW*)itemId)), new string(GetStringBuffer((ATL.CSimpleStringW*)destPath)), ctToken);
@@ -61,7 +61,7 @@ internal partial class Module1
 
         try
         {
-            var place = (SharePointPlace)GetObjectTarget((fx*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
+            var place = (SharePointPlace)GetObjectTarget((gcroot_Object*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
             CancellationTokenSource ctSource = new CancellationTokenSource();
             CancellationToken ctToken = ctSource.Token;
             var task = place.DownloadCCLFileAsync(new string(GetStringBuffer((ATL.CSimpleStringW*)driveId)), new string(GetStringBuffer((ATL.CSimpleStringW*)itemId)), new string(GetStringBuffer((ATL.CSimpleStringW*)destPath)), ctToken);
@@ -94,7 +94,7 @@ internal partial class Module1
 
         try
         {
-            var place = (MindManagerCloudPlace)GetObjectTarget((fx*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
+            var place = (MindManagerCloudPlace)GetObjectTarget((gcroot_Object*)((byte*)GetPlaceHolder((CmjRemoteFileBridge*)c) + 4));
             CancellationTokenSource ctSource = new CancellationTokenSource();
             CancellationToken ctToken = ctSource.Token;
             var task = place.DownloadCCLFileAsync(new string(GetStringBuffer((ATL.CSimpleStringW*)driveId)), new string(GetStringBuffer((ATL.CSimpleStringW*)itemId)), new string(GetStringBuffer((ATL.CSimpleStringW*)destPath)), ctToken);
@@ -114,7 +114,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe ATL.vq* ConstructAtlMap(ATL.vq* c, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize)
+    internal static unsafe ATL.CAtlMap* ConstructAtlMap(ATL.CAtlMap* c, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize)
     {
         *(int*)c = 0;
         *(int*)((byte*)c + 4) = 0;
@@ -134,7 +134,7 @@ internal partial class Module1
         return c;
     }
 
-    internal static unsafe int* GetNextValue(ATL.vq* c, __POSITION** pos)
+    internal static unsafe int* GetNextValue(ATL.CAtlMap* c, __POSITION** pos)
     {
         // A zero position marks the end of iteration. It raises 0x80004005 (E_FAIL) instead of
         // dereferencing a null node.
@@ -144,7 +144,7 @@ internal partial class Module1
             ThrowComError(unchecked((int)0x80004005));
         }
 
-        var pNode = (ATL.vq.CNode*)position;
+        var pNode = (ATL.CAtlMap.CNode*)position;
         *(int*)pos = (int)FindNextNode(c, pNode);
         // The cursor is advanced to the next node before the node's value slot at offset 4 is
         // returned.
@@ -152,12 +152,12 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void DestroyContainer(std.vn* c)
+    internal static unsafe void DestroyContainer(std.vector_SmjCCLItemInfo* c)
     {
         Tidy(c);
     }
 
-    internal static unsafe std.vn* ConstructVector(std.vn* c, std.vn* _Right)
+    internal static unsafe std.vector_SmjCCLItemInfo* ConstructVector(std.vector_SmjCCLItemInfo* c, std.vector_SmjCCLItemInfo* _Right)
     {
         // The source's three pointers are read and zeroed, so the source ends up empty and only
         // the destination owns the buffer.
@@ -173,7 +173,7 @@ internal partial class Module1
         return c;
     }
 
-    internal static unsafe std.vn* ConstructVector(std.vn* c)
+    internal static unsafe std.vector_SmjCCLItemInfo* ConstructVector(std.vector_SmjCCLItemInfo* c)
     {
         *(int*)c = 0;
         *(int*)((byte*)c + 4) = 0;
@@ -186,7 +186,7 @@ internal partial class Module1
         return (sbyte*)_Source;
     }
 
-    internal static unsafe SmjCCLItemInfo* PushBack(std.vn* c, SmjCCLItemInfo* e)
+    internal static unsafe SmjCCLItemInfo* PushBack(std.vector_SmjCCLItemInfo* c, SmjCCLItemInfo* e)
     {
         uint last = (uint)*(int*)((byte*)c + 4);
         // When last differs from end there is spare capacity, and the element is built in place.
@@ -200,7 +200,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void SetOptimalLoad(ATL.vq* c, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow)
+    internal static unsafe void SetOptimalLoad(ATL.CAtlMap* c, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow)
     {
         *(float*)((byte*)c + 12) = fOptimalLoad;
         *(float*)((byte*)c + 16) = fLoThreshold;
@@ -221,7 +221,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe SmjCCLItemInfo* EmplaceBack(std.vn* c, SmjCCLItemInfo* e)
+    internal static unsafe SmjCCLItemInfo* EmplaceBack(std.vector_SmjCCLItemInfo* c, SmjCCLItemInfo* e)
     {
         // The element is copy-constructed into the slot at last, and then last moves by one
         // 40-byte element. The returned pointer is the new element.
@@ -232,7 +232,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void FreeNode(ATL.vq* c, ATL.vq.CNode* pNode)
+    internal static unsafe void FreeNode(ATL.CAtlMap* c, ATL.CAtlMap.CNode* pNode)
     {
         // A null node raises E_FAIL before anything is destroyed or unlinked.
         if (pNode == null)
@@ -263,7 +263,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void FreePlexes(ATL.vq* c)
+    internal static unsafe void FreePlexes(ATL.CAtlMap* c)
     {
         *(int*)((byte*)c + 44) = 0;
         // Blocks form a chain through their first word. Each next pointer is read before its block
@@ -286,7 +286,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void UpdateRehashThresholds(ATL.vq* c)
+    internal static unsafe void UpdateRehashThresholds(ATL.CAtlMap* c)
     {
         // The thresholds scale with the bin count. For example, with 17 bins and factors 2.25 and
         // 0.25, the high threshold is 38 and the low one is 4.
@@ -351,12 +351,12 @@ internal partial class Module1
         uint vector = (uint)*(int*)c;
         if (vector != 0u)
         {
-            Tidy((std.vn*)vector);
+            Tidy((std.vector_SmjCCLItemInfo*)vector);
         }
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void DestroyPair(ATL.vq.CPair* c)
+    internal static unsafe void DestroyPair(ATL.CAtlMap.CPair* c)
     {
         DestroyString((ATL.CStringW*)c);
     }
@@ -381,7 +381,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void ReserveCapacity(std.vn* c, uint _Newcapacity)
+    internal static unsafe void ReserveCapacity(std.vector_SmjCCLItemInfo* c, uint _Newcapacity)
     {
         SmjCCLItemInfo* data = Allocate((std.vs*)c, _Newcapacity);
         *(int*)c = (int)data;
@@ -390,7 +390,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe uint CalculateGrowth(std.vn* c, uint _Newsize)
+    internal static unsafe uint CalculateGrowth(std.vector_SmjCCLItemInfo* c, uint _Newsize)
     {
         // Capacity is counted in 40-byte elements, taken as end minus first divided by 40.
         uint capacity = (uint)((*(int*)((byte*)c + 8) - *(int*)c) / 40);
@@ -414,7 +414,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe uint GetMaxSize(std.vn* c)
+    internal static unsafe uint GetMaxSize(std.vector_SmjCCLItemInfo* c)
     {
         // This is the largest count of 40-byte elements whose byte size fits in 32 bits: 2^32/40 ≈
         // 107374182.
@@ -519,7 +519,7 @@ internal partial class Module1
         var flag = false;
         if (client != 0u)
         {
-            flag = ((RemoteSocketClient)GetObjectTarget((fx*)(client + 4u))).Connected;
+            flag = ((RemoteSocketClient)GetObjectTarget((gcroot_Object*)(client + 4u))).Connected;
         }
 
         return flag;
@@ -552,26 +552,26 @@ internal partial class Module1
             return;
         }
 
-        var remoteSocketClient = (RemoteSocketClient)GetObjectTarget((fx*)(client + 4u));
+        var remoteSocketClient = (RemoteSocketClient)GetObjectTarget((gcroot_Object*)(client + 4u));
         // Each handler is unsubscribed while its slot still holds the delegate, and only then is
         // the slot reset. Resetting first would lose the delegate needed for removal.
-        remoteSocketClient.OnReceivedEvent -= (EventHandler)GetObjectTarget((fx*)(*(int*)receivedHandler + 4));
-        ResetPointer((std.dn*)receivedHandler, 0);
+        remoteSocketClient.OnReceivedEvent -= (EventHandler)GetObjectTarget((gcroot_Object*)(*(int*)receivedHandler + 4));
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)receivedHandler, 0);
         var errorHandler = (CmjRemoteSocketBridge*)((byte*)c + 8);
-        remoteSocketClient.OnError -= (EventHandler)GetObjectTarget((fx*)(*(int*)errorHandler + 4));
-        ResetPointer((std.dn*)errorHandler, 0);
+        remoteSocketClient.OnError -= (EventHandler)GetObjectTarget((gcroot_Object*)(*(int*)errorHandler + 4));
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)errorHandler, 0);
         var connectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 12);
-        remoteSocketClient.OnConnected -= (EventHandler)GetObjectTarget((fx*)(*(int*)connectedHandler + 4));
-        ResetPointer((std.dn*)connectedHandler, 0);
+        remoteSocketClient.OnConnected -= (EventHandler)GetObjectTarget((gcroot_Object*)(*(int*)connectedHandler + 4));
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)connectedHandler, 0);
         var disconnectedHandler = (CmjRemoteSocketBridge*)((byte*)c + 16);
-        remoteSocketClient.OnDisconnected -= (EventHandler)GetObjectTarget((fx*)(*(int*)disconnectedHandler + 4));
-        ResetPointer((std.dn*)disconnectedHandler, 0);
+        remoteSocketClient.OnDisconnected -= (EventHandler)GetObjectTarget((gcroot_Object*)(*(int*)disconnectedHandler + 4));
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)disconnectedHandler, 0);
         var reconnectingHandler = (CmjRemoteSocketBridge*)((byte*)c + 20);
-        remoteSocketClient.OnReconnecting -= (EventHandler)GetObjectTarget((fx*)(*(int*)reconnectingHandler + 4));
-        ResetPointer((std.dn*)reconnectingHandler, 0);
+        remoteSocketClient.OnReconnecting -= (EventHandler)GetObjectTarget((gcroot_Object*)(*(int*)reconnectingHandler + 4));
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)reconnectingHandler, 0);
         var reconnectFailedHandler = (CmjRemoteSocketBridge*)((byte*)c + 24);
-        remoteSocketClient.OnReconnectFailed -= (EventHandler)GetObjectTarget((fx*)(*(int*)reconnectFailedHandler + 4));
-        ResetPointer((std.dn*)reconnectFailedHandler, 0);
+        remoteSocketClient.OnReconnectFailed -= (EventHandler)GetObjectTarget((gcroot_Object*)(*(int*)reconnectFailedHandler + 4));
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)reconnectFailedHandler, 0);
     }
 
     internal static unsafe void DestroyRemoteSocketBridge(CmjRemoteSocketBridge* c)
@@ -583,7 +583,7 @@ internal partial class Module1
         var client = (CmjRemoteSocketBridge*)((byte*)c + 92);
         if (*(int*)client != 0)
         {
-            ResetPointer((std.dn*)client, 0);
+            ResetPointer((std.unique_ptr_CmjCliObjectHolder*)client, 0);
         }
     }
 
@@ -798,9 +798,9 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe CmjFormatConverterBridge* MoveConstructFormatConverter(CmjFormatConverterBridge* c, std.dn* spConverter)
+    internal static unsafe CmjFormatConverterBridge* MoveConstructFormatConverter(CmjFormatConverterBridge* c, std.unique_ptr_CmjCliObjectHolder* spConverter)
     {
-        MoveHolder((std.dn*)c, spConverter);
+        MoveHolder((std.unique_ptr_CmjCliObjectHolder*)c, spConverter);
         return c;
     }
 
@@ -814,7 +814,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.wx* MovePointer(std.wx* c, std.wx* _Right)
+    internal static unsafe std.unique_ptr_CmjFormatConverterBridge* MovePointer(std.unique_ptr_CmjFormatConverterBridge* c, std.unique_ptr_CmjFormatConverterBridge* _Right)
     {
         // This is a move: the source pointer is cleared, so only the destination owns the
         // converter.
@@ -824,7 +824,7 @@ internal partial class Module1
         return c;
     }
 
-    internal static unsafe void ResetPointer(std.wx* c, CmjFormatConverterBridge* _Ptr)
+    internal static unsafe void ResetPointer(std.unique_ptr_CmjFormatConverterBridge* c, CmjFormatConverterBridge* _Ptr)
     {
         // The new pointer is stored before the old object is destroyed, so the holder never points
         // at a deleted object.
@@ -836,7 +836,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyPointer(std.wx* c)
+    internal static unsafe void DestroyPointer(std.unique_ptr_CmjFormatConverterBridge* c)
     {
         uint converter = (uint)*(int*)c;
         if (converter != 0u)
@@ -883,9 +883,9 @@ internal partial class Module1
         return (CmjGridReaderBridge.CmjSheet.EmjCellType)value;
     }
 
-    internal static unsafe CmjGridReaderBridge.CmjSheet* MoveConstructSheet(CmjGridReaderBridge.CmjSheet* c, std.dn* spSheet)
+    internal static unsafe CmjGridReaderBridge.CmjSheet* MoveConstructSheet(CmjGridReaderBridge.CmjSheet* c, std.unique_ptr_CmjCliObjectHolder* spSheet)
     {
-        MoveHolder((std.dn*)c, spSheet);
+        MoveHolder((std.unique_ptr_CmjCliObjectHolder*)c, spSheet);
         return c;
     }
 
@@ -917,7 +917,7 @@ internal partial class Module1
         Tidy((std.xl*)c);
     }
 
-    internal static unsafe std.xi* MovePointer(std.xi* c, std.xi* _Right)
+    internal static unsafe std.unique_ptr_CmjSheet* MovePointer(std.unique_ptr_CmjSheet* c, std.unique_ptr_CmjSheet* _Right)
     {
         // The source's sheet pointer is taken and then cleared, so ownership moves to the
         // destination.
@@ -953,7 +953,7 @@ internal partial class Module1
     }
 
     // ReSharper disable once IdentifierTypo
-    internal static unsafe void DestroyPointer(std.xi* c)
+    internal static unsafe void DestroyPointer(std.unique_ptr_CmjSheet* c)
     {
         uint sheet = (uint)*(int*)c;
         if (sheet != 0u)
@@ -962,7 +962,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe ATL.CStringW* PushBack(std.jg* c, ATL.CStringW* e)
+    internal static unsafe ATL.CStringW* PushBack(std.vector_CStringW* c, ATL.CStringW* e)
     {
         uint last = (uint)*(int*)((byte*)c + 4);
         // Spare capacity lets the element be built in place. A full buffer goes to EmplaceReallocate.
@@ -1043,7 +1043,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DeleteFormatConverter(CmjFormatConverterBridge* c, uint flags)
     {
-        ResetPointer((std.dn*)c, 0);
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)c, 0);
         if ((flags & 1u) != 0u)
         {
             delete(c, 4u);
@@ -1052,7 +1052,7 @@ internal partial class Module1
 
     internal static unsafe void DeleteSheet(CmjGridReaderBridge.CmjSheet* c, uint flags)
     {
-        ResetPointer((std.dn*)c, 0);
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)c, 0);
         if ((flags & 1u) != 0u)
         {
             delete(c, 4u);

@@ -724,7 +724,7 @@ internal partial class Module1
 		Tidy(self);
 	}
 
-	internal unsafe static void DestroyContainer(std.de* self)
+	internal unsafe static void DestroyContainer(std.vector_SmjCaptureDestinationInfo* self)
 	{
 		Tidy(self);
 	}
@@ -733,12 +733,12 @@ internal partial class Module1
 	/// Starts with all three pointers null, so that if ConstructFromRange fails, the vector is left
 	/// empty rather than holding garbage.
 	/// </summary>
-	internal unsafe static std.de* CopyVector(std.de* self, std.de* other)
+	internal unsafe static std.vector_SmjCaptureDestinationInfo* CopyVector(std.vector_SmjCaptureDestinationInfo* self, std.vector_SmjCaptureDestinationInfo* other)
 	{
 		*(int*)self = 0;
 		*(int*)((nint)self + 4) = 0;
 		*(int*)((nint)self + 8) = 0;
-		std.de* last = (std.de*)((nint)other + 4);
+		std.vector_SmjCaptureDestinationInfo* last = (std.vector_SmjCaptureDestinationInfo*)((nint)other + 4);
 		// Elements are 16 bytes, so the byte span shifted right by 4 gives the element count. For
 		// example, a span of 48 bytes holds 3 elements.
 		ConstructFromRange(self, (uint)(*(int*)last - *(int*)other >> 4), (SmjCaptureDestinationInfo**)other, (SmjCaptureDestinationInfo**)last);
@@ -915,7 +915,7 @@ internal partial class Module1
 	/// Sets first, last and end. last equals first, so the vector holds no elements, and end lies
 	/// newCapacity * 16 bytes past first.
 	/// </summary>
-	internal unsafe static void ReserveCapacity(std.de* self, uint newCapacity)
+	internal unsafe static void ReserveCapacity(std.vector_SmjCaptureDestinationInfo* self, uint newCapacity)
 	{
 		SmjCaptureDestinationInfo* buffer = Allocate((std.ea*)self, newCapacity);
 		*(int*)self = (int)buffer;
@@ -927,7 +927,7 @@ internal partial class Module1
 	/// 268435455 is 0xFFFFFFFF divided by 16, the 16-byte element size. This matches the limit in
 	/// Allocate(std.ea*).
 	/// </summary>
-	internal unsafe static uint GetMaxSize(std.de* self)
+	internal unsafe static uint GetMaxSize(std.vector_SmjCaptureDestinationInfo* self)
 	{
 		return 268435455u;
 	}
@@ -1096,17 +1096,17 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static CmjCliObjectBridge* MoveConstructBridge(CmjCliObjectBridge* self, std.dn* source)
+	internal unsafe static CmjCliObjectBridge* MoveConstructBridge(CmjCliObjectBridge* self, std.unique_ptr_CmjCliObjectHolder* source)
 	{
 		// Move semantics: the source gives up its holder pointer, which is set to null, before the
 		// bridge takes ownership. Only one object owns the holder at any time.
 		CmjCliObjectHolder* holder = (CmjCliObjectHolder*)*(int*)source;
 		*(int*)source = 0;
-		ResetPointer((std.dn*)((nint)self + 4), holder);
+		ResetPointer((std.unique_ptr_CmjCliObjectHolder*)((nint)self + 4), holder);
 		return self;
 	}
 
-	internal unsafe static std.dn* MoveHolder(std.dn* self, std.dn* other)
+	internal unsafe static std.unique_ptr_CmjCliObjectHolder* MoveHolder(std.unique_ptr_CmjCliObjectHolder* self, std.unique_ptr_CmjCliObjectHolder* other)
 	{
 		CmjCliObjectHolder* holder = (CmjCliObjectHolder*)*(int*)other;
 		*(int*)other = 0;
@@ -1123,17 +1123,17 @@ internal partial class Module1
 		if (*(byte*)((nint)self + 8) != 0)
 		{
 			*(sbyte*)((nint)self + 8) = 0;
-			IDisposable disposable = GetObjectTarget((fx*)((nint)self + 4)) as IDisposable;
+			IDisposable disposable = GetObjectTarget((gcroot_Object*)((nint)self + 4)) as IDisposable;
 			if (disposable != null)
 			{
 				disposable.Dispose();
 			}
 		}
-		SetObjectTarget((fx*)((nint)self + 4), null);
+		SetObjectTarget((gcroot_Object*)((nint)self + 4), null);
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static CancellationTokenSource GetCancellationSource(fv* self)
+	internal unsafe static CancellationTokenSource GetCancellationSource(gcroot_CancellationTokenSource* self)
 	{
 		// The int at self is the IntPtr form of a GCHandle created elsewhere. GCHandle.FromIntPtr
 		// throws on zero, so these accessors must not be used after the matching Free*.
@@ -1142,7 +1142,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static CancellationTokenSource GetCancellationSourceConst(fv* self)
+	internal unsafe static CancellationTokenSource GetCancellationSourceConst(gcroot_CancellationTokenSource* self)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		return (CancellationTokenSource)handle.Target;
@@ -1150,7 +1150,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fv* SetCancellationSource(fv* self, CancellationTokenSource t)
+	internal unsafe static gcroot_CancellationTokenSource* SetCancellationSource(gcroot_CancellationTokenSource* self, CancellationTokenSource t)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		// Setting the target keeps the same handle slot, so native code holding this struct sees
@@ -1161,7 +1161,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeCancellationSource(fv* self)
+	internal unsafe static void FreeCancellationSource(gcroot_CancellationTokenSource* self)
 	{
 		// Freeing releases the managed object to the collector. The stored value is set to 0 so
 		// that a second access fails instead of using a freed handle.
@@ -1171,14 +1171,14 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Task GetTask(fw* self)
+	internal unsafe static Task GetTask(gcroot_Task* self)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		return (Task)handle.Target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Task GetTaskConst(fw* self)
+	internal unsafe static Task GetTaskConst(gcroot_Task* self)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		return (Task)handle.Target;
@@ -1186,7 +1186,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fw* SetTask(fw* self, Task t)
+	internal unsafe static gcroot_Task* SetTask(gcroot_Task* self, Task t)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		handle.Target = t;
@@ -1195,7 +1195,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeTask(fw* self)
+	internal unsafe static void FreeTask(gcroot_Task* self)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		handle.Free();
@@ -1203,7 +1203,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static object GetObjectTarget(fx* self)
+	internal unsafe static object GetObjectTarget(gcroot_Object* self)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		return handle.Target;
@@ -1211,7 +1211,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static fx* SetObjectTarget(fx* self, object t)
+	internal unsafe static gcroot_Object* SetObjectTarget(gcroot_Object* self, object t)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		handle.Target = t;
@@ -1220,7 +1220,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeObjectTarget(fx* self)
+	internal unsafe static void FreeObjectTarget(gcroot_Object* self)
 	{
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)self));
 		handle.Free();
@@ -1245,7 +1245,7 @@ internal partial class Module1
 
 	internal unsafe static void RegisterCallback(CmjWildcatCallbackRegistry* registry, CmjWildcatRequestCallback callback)
 	{
-		HashSet<CmjWildcatRequestCallback> callbacks = (HashSet<CmjWildcatRequestCallback>)GetObjectTarget((fx*)registry);
+		HashSet<CmjWildcatRequestCallback> callbacks = (HashSet<CmjWildcatRequestCallback>)GetObjectTarget((gcroot_Object*)registry);
 		lock (callbacks)
 		{
 			callbacks.Add(callback);
@@ -1254,7 +1254,7 @@ internal partial class Module1
 
 	internal unsafe static void UnregisterCallback(CmjWildcatCallbackRegistry* registry, CmjWildcatRequestCallback callback)
 	{
-		HashSet<CmjWildcatRequestCallback> callbacks = (HashSet<CmjWildcatRequestCallback>)GetObjectTarget((fx*)registry);
+		HashSet<CmjWildcatRequestCallback> callbacks = (HashSet<CmjWildcatRequestCallback>)GetObjectTarget((gcroot_Object*)registry);
 		lock (callbacks)
 		{
 			callbacks.Remove(callback);
@@ -1271,7 +1271,7 @@ internal partial class Module1
 		s_pCallbackRegistry = null;
 		if (registry != null)
 		{
-			FreeObjectTarget((fx*)registry);
+			FreeObjectTarget((gcroot_Object*)registry);
 			delete(registry, 24u);
 		}
 	}
@@ -1287,19 +1287,19 @@ internal partial class Module1
 	/// Points the owning holder pointer at holder. The old holder is reset, its handle freed and its
 	/// 12 bytes given back.
 	/// </summary>
-	internal unsafe static void ResetPointer(std.dn* self, CmjCliObjectHolder* holder)
+	internal unsafe static void ResetPointer(std.unique_ptr_CmjCliObjectHolder* self, CmjCliObjectHolder* holder)
 	{
 		CmjCliObjectHolder* previous = (CmjCliObjectHolder*)*(int*)self;
 		*(int*)self = (int)holder;
 		if (previous != null)
 		{
 			ResetHolder(previous);
-			FreeObjectTarget((fx*)((nint)previous + 4));
+			FreeObjectTarget((gcroot_Object*)((nint)previous + 4));
 			delete(previous, 12u);
 		}
 	}
 
-	internal unsafe static void ResetPointer(std.dn* self, int holder)
+	internal unsafe static void ResetPointer(std.unique_ptr_CmjCliObjectHolder* self, int holder)
 	{
 		ResetPointer(self, (CmjCliObjectHolder*)holder);
 	}

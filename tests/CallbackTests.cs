@@ -14,7 +14,7 @@ public unsafe class CallbackTests
 
     private static bool IsRegistered(CmjWildcatRequestCallback callback)
     {
-        var callbacks = (HashSet<CmjWildcatRequestCallback>)Module1.GetObjectTarget((fx*)Module1.s_pCallbackRegistry);
+        var callbacks = (HashSet<CmjWildcatRequestCallback>)Module1.GetObjectTarget((gcroot_Object*)Module1.s_pCallbackRegistry);
         lock (callbacks)
         {
             return callbacks.Contains(callback);

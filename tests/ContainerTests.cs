@@ -24,14 +24,14 @@ public unsafe class ContainerTests
     public void CaptureDestinationVectorBuiltFromARangeAndCopiedKeepsItsStringsAndFlags()
     {
         SmjCaptureDestinationInfo* infos = NewDestinations("a", "b", "c");
-        std.de* range = (std.de*)Module1.@new(12u);
+        std.vector_SmjCaptureDestinationInfo* range = (std.vector_SmjCaptureDestinationInfo*)Module1.@new(12u);
         *(int*)range = (int)infos;
         *((int*)range + 1) = (int)infos + 48;
-        std.de* built = (std.de*)Module1.@new(16u);
+        std.vector_SmjCaptureDestinationInfo* built = (std.vector_SmjCaptureDestinationInfo*)Module1.@new(16u);
         *((int*)built + 3) = 0x5151;
         Module1.CopyVector(built, range);
         Assert.Equal(0x5151, *((int*)built + 3));
-        std.de* copy = (std.de*)Module1.@new(12u);
+        std.vector_SmjCaptureDestinationInfo* copy = (std.vector_SmjCaptureDestinationInfo*)Module1.@new(12u);
         Module1.CopyVector(copy, built);
         std.et* guard = (std.et*)Module1.@new(4u);
         *(int*)guard = (int)built;
@@ -81,7 +81,7 @@ public unsafe class ContainerTests
     [Fact]
     public void ItemInfoVectorGrowsPastItsCapacityAndKeepsItsItems()
     {
-        std.vn* vector = (std.vn*)Module1.@new(12u);
+        std.vector_SmjCCLItemInfo* vector = (std.vector_SmjCCLItemInfo*)Module1.@new(12u);
         Module1.ReserveCapacity(vector, 1u);
         SmjCCLItemInfo* item = (SmjCCLItemInfo*)Module1.@new(40u);
         for (int index = 0; index < 4; index++)
@@ -105,7 +105,7 @@ public unsafe class ContainerTests
     [Fact]
     public void AtlMapKeepsItsThresholdsAndReusesARemovedNode()
     {
-        ATL.vq* map = (ATL.vq*)Module1.@new(48u);
+        ATL.CAtlMap* map = (ATL.CAtlMap*)Module1.@new(48u);
         Module1.ConstructAtlMap(map, 17u, 0.75f, 0.25f, 2.25f, 10u);
         Assert.Equal(38, *((int*)map + 6));
         Assert.Equal(0, *((int*)map + 7));
@@ -132,7 +132,7 @@ public unsafe class ContainerTests
             link = (int*)(*link + 8);
         }
         *link = *(int*)(block + 12);
-        Module1.FreeNode(map, (ATL.vq.CNode*)(block + 4));
+        Module1.FreeNode(map, (ATL.CAtlMap.CNode*)(block + 4));
         Assert.Equal((int)(block + 4), *((int*)map + 11));
         Assert.Equal(1, *((int*)map + 1));
 
@@ -173,10 +173,10 @@ public unsafe class ContainerTests
         int* slots = (int*)Module1.@new(12u);
         slots[2] = (int)Module1.InitObjectHolder((CmjCliObjectHolder*)Module1.@new(12u), owned, true);
         slots[1] = 0x1234;
-        Module1.MoveHolder((std.dn*)slots, (std.dn*)(slots + 2));
+        Module1.MoveHolder((std.unique_ptr_CmjCliObjectHolder*)slots, (std.unique_ptr_CmjCliObjectHolder*)(slots + 2));
         Assert.Equal(0x1234, slots[1]);
         Assert.Equal(0, slots[2]);
-        Module1.ResetPointer((std.dn*)slots, 0);
+        Module1.ResetPointer((std.unique_ptr_CmjCliObjectHolder*)slots, 0);
         Assert.Equal(1, owned.Count);
         Assert.Equal(0, slots[0]);
     }

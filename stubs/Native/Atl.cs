@@ -35,7 +35,7 @@ namespace ATL
     /// low rehash thresholds +24 and +28, lock count +32, block size +36, blocks +40, free list +44.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 48)]
-    internal struct vq
+    internal struct CAtlMap
     {
         private long m_nativeData;
 
@@ -164,7 +164,7 @@ internal partial class Module1
     /// <summary>
     /// The node after pNode: the next one in its bin, else the first one of a later bin.
     /// </summary>
-    internal static unsafe ATL.vq.CNode* FindNextNode(ATL.vq* c, ATL.vq.CNode* pNode)
+    internal static unsafe ATL.CAtlMap.CNode* FindNextNode(ATL.CAtlMap* c, ATL.CAtlMap.CNode* pNode)
     {
         int next = *(int*)((byte*)pNode + 8);
         uint bins = (uint)*(int*)((byte*)c + 8);
@@ -173,14 +173,14 @@ internal partial class Module1
         {
             next = ppBins[bin];
         }
-        return (ATL.vq.CNode*)next;
+        return (ATL.CAtlMap.CNode*)next;
     }
 
     /// <summary>
     /// Moves every node into a new array of nBins bins and recomputes the thresholds; a table with
     /// no bins yet only takes the new count.
     /// </summary>
-    internal static unsafe void Rehash(ATL.vq* c, uint nBins)
+    internal static unsafe void Rehash(ATL.CAtlMap* c, uint nBins)
     {
         if (nBins == 0u)
         {
@@ -216,7 +216,7 @@ internal partial class Module1
     /// <summary>
     /// The smallest prime of at least 17 that keeps count elements at the optimal load.
     /// </summary>
-    internal static unsafe uint PickSize(ATL.vq* c, uint count)
+    internal static unsafe uint PickSize(ATL.CAtlMap* c, uint count)
     {
         uint wanted = (uint)(count / *(float*)((byte*)c + 12));
         for (uint bins = Math.Max(17u, wanted); ; bins++)

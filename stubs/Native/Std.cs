@@ -9,11 +9,11 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct cz { private byte m_nativeData; } // hash table of licence products: traits +0, std.dq list +4, buckets +12, mask +24, bucket count +28
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ct { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cu { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct de { private byte m_nativeData; } // vector of 16-byte SmjCaptureDestinationInfo: first, last, end
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_SmjCaptureDestinationInfo { private byte m_nativeData; } // vector of 16-byte SmjCaptureDestinationInfo: first, last, end
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct dk { private byte m_nativeData; } // hash table: std.dm list +4, buckets +12
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dl { private byte m_nativeData; } // list of 16-byte nodes: head, size
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dm { private byte m_nativeData; } // list of 48-byte nodes, a std.eb at +8
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct dn { private byte m_nativeData; } // owning pointer to a CmjCliObjectHolder
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct unique_ptr_CmjCliObjectHolder { private byte m_nativeData; } // owning pointer to a CmjCliObjectHolder
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct dp { private byte m_nativeData; } // hash table: std.dr list +4, buckets +12
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dq { private byte m_nativeData; } // list of 20-byte nodes: CStringW key +8, SmjLicenseInfo.SmjProduct +12
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct dr { private byte m_nativeData; } // list of 28-byte nodes
@@ -33,16 +33,16 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct ep { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct eq { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct es { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct et { private byte m_nativeData; } // guard holding the address of a std.de
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct et { private byte m_nativeData; } // guard holding the address of a std.vector_SmjCaptureDestinationInfo
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct eu { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ev { private byte m_nativeData; } // range under construction: first, last
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fa { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fb { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct jg { private byte m_nativeData; } // vector of CStringW: first, last, end
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vn { private byte m_nativeData; } // vector of 40-byte SmjCCLItemInfo: first, last, end
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_CStringW { private byte m_nativeData; } // vector of CStringW: first, last, end
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_SmjCCLItemInfo { private byte m_nativeData; } // vector of 40-byte SmjCCLItemInfo: first, last, end
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct vs { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct vt { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct vu { private byte m_nativeData; } // guard holding the address of a std.vn
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct vu { private byte m_nativeData; } // guard holding the address of a std.vector_SmjCCLItemInfo
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct vv { private byte m_nativeData; } // range under construction: first, last
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct vz { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct wd { private byte m_nativeData; }
@@ -55,15 +55,15 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct wr { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct wt { private byte m_nativeData; } // owning holder pointer +0
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct wu { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct wx { private byte m_nativeData; } // owning pointer to a CmjFormatConverterBridge
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct unique_ptr_CmjFormatConverterBridge { private byte m_nativeData; } // owning pointer to a CmjFormatConverterBridge
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct wz { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct xe { private byte m_nativeData; } // hash table of 16-byte std.xz nodes
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct xg { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct xi { private byte m_nativeData; } // owning pointer to a CmjGridReaderBridge.CmjSheet
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct unique_ptr_CmjSheet { private byte m_nativeData; } // owning pointer to a CmjGridReaderBridge.CmjSheet
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct xl { private byte m_nativeData; } // hash table: std.xm list +4, std.xo buckets +12
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct xm { private byte m_nativeData; } // list of 16-byte nodes, CStringW key +8
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xo { private byte m_nativeData; } // vector of bucket entries
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xp { private byte m_nativeData; } // vector of std.xi
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xp { private byte m_nativeData; } // vector of std.unique_ptr_CmjSheet
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xr { private byte m_nativeData; } // vector of CStringW
     [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct xz { private byte m_nativeData; }
 
@@ -147,7 +147,7 @@ internal partial class Module1
     /// <summary>
     /// Builds the vector as a copy of count elements from *first up to *last.
     /// </summary>
-    internal static unsafe void ConstructFromRange(std.de* self, uint count, SmjCaptureDestinationInfo** first, SmjCaptureDestinationInfo** last)
+    internal static unsafe void ConstructFromRange(std.vector_SmjCaptureDestinationInfo* self, uint count, SmjCaptureDestinationInfo** first, SmjCaptureDestinationInfo** last)
     {
         if (count == 0u)
         {
@@ -168,7 +168,7 @@ internal partial class Module1
         *(int*)((byte*)self + 4) = *((int*)&range + 1);
     }
 
-    internal static unsafe void Tidy(std.de* self)
+    internal static unsafe void Tidy(std.vector_SmjCaptureDestinationInfo* self)
     {
         DestroyVector(self, 16u, &DestroyCaptureDestinationInfo);
     }
@@ -181,7 +181,7 @@ internal partial class Module1
 
     internal static unsafe void Tidy(uint vector)
     {
-        Tidy((std.de*)vector);
+        Tidy((std.vector_SmjCaptureDestinationInfo*)vector);
     }
 
     /// <summary>
@@ -235,7 +235,7 @@ internal partial class Module1
         DestroyCclItemInfo((SmjCCLItemInfo*)self);
     }
 
-    internal static unsafe void Tidy(std.vn* c)
+    internal static unsafe void Tidy(std.vector_SmjCCLItemInfo* c)
     {
         DestroyVector(c, 40u, &DestroyCclItemInfo);
     }
@@ -249,7 +249,7 @@ internal partial class Module1
     /// Inserts a copy of e at where into a full vector: a buffer of the grown capacity takes the
     /// new element and the old ones, moved, and the old buffer is given back.
     /// </summary>
-    internal static unsafe SmjCCLItemInfo* EmplaceReallocate(std.vn* c, uint where, SmjCCLItemInfo* e)
+    internal static unsafe SmjCCLItemInfo* EmplaceReallocate(std.vector_SmjCCLItemInfo* c, uint where, SmjCCLItemInfo* e)
     {
         int first = *(int*)c;
         int last = *(int*)((byte*)c + 4);
@@ -280,7 +280,7 @@ internal partial class Module1
         return inserted;
     }
 
-    internal static unsafe ATL.CStringW* EmplaceBack(std.jg* c, ATL.CStringW* e)
+    internal static unsafe ATL.CStringW* EmplaceBack(std.vector_CStringW* c, ATL.CStringW* e)
     {
         ATL.CStringW* element = (ATL.CStringW*)*(int*)((byte*)c + 4);
         ConstructString(element, e);
@@ -291,7 +291,7 @@ internal partial class Module1
     /// <summary>
     /// Inserts a copy of e at where into a full vector of strings, growing it by half.
     /// </summary>
-    internal static unsafe ATL.CStringW* EmplaceReallocate(std.jg* c, uint where, ATL.CStringW* e)
+    internal static unsafe ATL.CStringW* EmplaceReallocate(std.vector_CStringW* c, uint where, ATL.CStringW* e)
     {
         int* first = (int*)*(int*)c;
         uint size = (uint)(*(int*)((byte*)c + 4) - (int)first) / 4u;
@@ -337,7 +337,7 @@ internal partial class Module1
 
     private static unsafe void DestroySheetPointer(byte* sheet)
     {
-        DestroyPointer((std.xi*)sheet);
+        DestroyPointer((std.unique_ptr_CmjSheet*)sheet);
     }
 
     internal static unsafe void Tidy(std.xr* c)
@@ -421,7 +421,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyValue(std.wt* c)
     {
-        ResetPointer((std.dn*)c, 0);
+        ResetPointer((std.unique_ptr_CmjCliObjectHolder*)c, 0);
     }
 
     internal static unsafe void Tidy(std.wh* c)
