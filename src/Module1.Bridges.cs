@@ -12,7 +12,6 @@ using Elnerex.Wildcat.RestClient.RemoteSocket;
 // ReSharper disable once CheckNamespace
 internal partial class Module1
 {
-    // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool OneDriveCopyDriveItemToLocal(CmjOneDriveFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
@@ -48,7 +47,6 @@ internal partial class Module1
         return false;
     }
 
-    // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SharePointCopyDriveItemToLocal(CmjSharePointFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
@@ -81,7 +79,6 @@ internal partial class Module1
         return false;
     }
 
-    // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CloudCopyDriveItemToLocal(CmjMindManagerCloudFileBridge* c, ATL.CStringW* driveId, ATL.CStringW* itemId, ATL.CStringW* destPath, std.atomic_bool* cancelFlag)
     {
@@ -113,7 +110,6 @@ internal partial class Module1
         return false;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe ATL.CAtlMap* ConstructAtlMap(ATL.CAtlMap* c, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize)
     {
         *(int*)c = 0;
@@ -151,7 +147,6 @@ internal partial class Module1
         return (int*)((byte*)pNode + 4);
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void DestroyContainer(std.vector_SmjCCLItemInfo* c)
     {
         Tidy(c);
@@ -199,7 +194,6 @@ internal partial class Module1
         return EmplaceReallocate(c, last, e);
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void SetOptimalLoad(ATL.CAtlMap* c, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow)
     {
         *(float*)((byte*)c + 12) = fOptimalLoad;
@@ -220,7 +214,6 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe SmjCCLItemInfo* EmplaceBack(std.vector_SmjCCLItemInfo* c, SmjCCLItemInfo* e)
     {
         // The element is copy-constructed into the slot at last, and then last moves by one
@@ -231,7 +224,6 @@ internal partial class Module1
         return (SmjCCLItemInfo*)last;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void FreeNode(ATL.CAtlMap* c, ATL.CAtlMap.CNode* pNode)
     {
         // A null node raises E_FAIL before anything is destroyed or unlinked.
@@ -262,7 +254,6 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void FreePlexes(ATL.CAtlMap* c)
     {
         *(int*)((byte*)c + 44) = 0;
@@ -285,7 +276,6 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void UpdateRehashThresholds(ATL.CAtlMap* c)
     {
         // The thresholds scale with the bin count. For example, with 17 bins and factors 2.25 and
@@ -302,7 +292,6 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool AreStringsEqual(char* str1, char* str2)
     {
@@ -355,20 +344,17 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void DestroyPair(ATL.CAtlMap.CPair* c)
     {
         DestroyString((ATL.CStringW*)c);
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void EmplaceBack(std.vv* c, SmjCCLItemInfo* e)
     {
         ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void DestroyRange(std.vv* c)
     {
         var last = (SmjCCLItemInfo*)*(int*)((byte*)c + 4);
@@ -380,7 +366,6 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void ReserveCapacity(std.vector_SmjCCLItemInfo* c, uint _Newcapacity)
     {
         SmjCCLItemInfo* data = Allocate((std.vs*)c, _Newcapacity);
@@ -389,7 +374,6 @@ internal partial class Module1
         *(int*)((byte*)c + 8) = (int)_Newcapacity * 40 + (int)data;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe uint CalculateGrowth(std.vector_SmjCCLItemInfo* c, uint _Newsize)
     {
         // Capacity is counted in 40-byte elements, taken as end minus first divided by 40.
@@ -413,7 +397,6 @@ internal partial class Module1
         return _Newsize;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe uint GetMaxSize(std.vector_SmjCCLItemInfo* c)
     {
         // This is the largest count of 40-byte elements whose byte size fits in 32 bits: 2^32/40 ≈
@@ -421,14 +404,12 @@ internal partial class Module1
         return 107374182u;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void EmplaceBackCopy(std.vv* c, SmjCCLItemInfo* e)
     {
         ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void EmplaceBackMove(std.vv* c, SmjCCLItemInfo* e)
     {
         MoveConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
@@ -474,14 +455,12 @@ internal partial class Module1
         return c;
     }
 
-    // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IsSupportedByWebAppClient(ATL.CStringW* filename)
     {
         return RemoteFileUtils.IsSupportedByWebAppClient(new string(GetStringBuffer((ATL.CSimpleStringW*)filename)));
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void DestroyWebDavUtilitiesBridge(CmjWebDavUtilitiesBridge* c)
     {
     }
@@ -592,13 +571,11 @@ internal partial class Module1
         Tidy(c);
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void DestroyContainer(std.wj* c)
     {
         Tidy(c);
     }
 
-    // ReSharper disable once IdentifierTypo
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool NeedsRehash(std.wb* c)
     {
@@ -678,7 +655,6 @@ internal partial class Module1
         delete((void*)_Ptr, 20u);
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe uint GetMaxSize(std.wh* c)
     {
         // This is the largest count of 4-byte bucket entries whose byte size fits in 32 bits.
@@ -694,7 +670,6 @@ internal partial class Module1
         }
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe std.vz* Allocate(std.wr* c, uint _Count)
     {
         // Counts over the limit call ThrowBadArrayNewLength before the shift, which would otherwise wrap.
@@ -721,7 +696,6 @@ internal partial class Module1
         return (std.vz*)memory;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe std.wo* Allocate(std.wn* c, uint _Count)
     {
         // Counts over the node limit call ThrowBadArrayNewLength before the multiplication by 20.
@@ -757,7 +731,6 @@ internal partial class Module1
         *(int*)c = (int)head;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe uint GetMinimumBucketCount(std.wb* c, uint _For_size)
     {
         float maxLoadFactor = *(float*)c;
@@ -766,7 +739,6 @@ internal partial class Module1
         return (uint)(float)Math.Ceiling((float)((float)_For_size / (double)maxLoadFactor));
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void dwa(std.wu* c)
     {
     }
@@ -797,7 +769,6 @@ internal partial class Module1
         return result;
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe CmjFormatConverterBridge* MoveConstructFormatConverter(CmjFormatConverterBridge* c, std.unique_ptr_CmjCliObjectHolder* spConverter)
     {
         MoveHolder((std.unique_ptr_CmjCliObjectHolder*)c, spConverter);
@@ -952,7 +923,6 @@ internal partial class Module1
         Tidy(c);
     }
 
-    // ReSharper disable once IdentifierTypo
     internal static unsafe void DestroyPointer(std.unique_ptr_CmjSheet* c)
     {
         uint sheet = (uint)*(int*)c;
