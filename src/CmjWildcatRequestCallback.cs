@@ -104,21 +104,17 @@ public class CmjWildcatRequestCallback : RestRequestCallbacks
         {
             Module1.UnregisterCallback(Module1.s_pCallbackRegistry, this);
         }
+        if (m_pRequestId != null)
         {
-            CmjWildcatId* tempObj__pRequestId = m_pRequestId;
-            if (null != tempObj__pRequestId)
-            {
-                // The 24-byte size passed to delete must match how the request id was allocated.
-                Module1.delete(tempObj__pRequestId, 24UL);
-            }
+            // The 24-byte size passed to delete must match how the request id was allocated.
+            Module1.delete(m_pRequestId, 24UL);
         }
         m_pRequestId = null;
     }
     private static EmjWildcatRestError GetError(Int32 statusCode)
     {
         // A plain cast, so status codes outside the enum's named values pass through unchanged.
-        EmjWildcatRestError restError = (EmjWildcatRestError)statusCode;
-        return restError;
+        return (EmjWildcatRestError)statusCode;
     }
     private Boolean m_isFinished;
     private Int32 m_httpStatusCode;
