@@ -335,7 +335,7 @@ internal partial class Module1
         return hash;
     }
 
-    internal static unsafe void ReleaseBuffer(std.vu* c)
+    internal static unsafe void ReleaseBuffer(std.tidy_guard_vector_SmjCCLItemInfo* c)
     {
         uint vector = (uint)*(int*)c;
         if (vector != 0u)
@@ -349,13 +349,13 @@ internal partial class Module1
         DestroyString((ATL.CStringW*)c);
     }
 
-    internal static unsafe void EmplaceBack(std.vv* c, SmjCCLItemInfo* e)
+    internal static unsafe void EmplaceBack(std.uninitialized_backout_SmjCCLItemInfo* c, SmjCCLItemInfo* e)
     {
         ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
-    internal static unsafe void DestroyRange(std.vv* c)
+    internal static unsafe void DestroyRange(std.uninitialized_backout_SmjCCLItemInfo* c)
     {
         var last = (SmjCCLItemInfo*)*(int*)((byte*)c + 4);
         var item = (SmjCCLItemInfo*)*(int*)c;
@@ -368,7 +368,7 @@ internal partial class Module1
 
     internal static unsafe void ReserveCapacity(std.vector_SmjCCLItemInfo* c, uint _Newcapacity)
     {
-        SmjCCLItemInfo* data = Allocate((std.vs*)c, _Newcapacity);
+        SmjCCLItemInfo* data = Allocate((std.allocator_SmjCCLItemInfo*)c, _Newcapacity);
         *(int*)c = (int)data;
         *(int*)((byte*)c + 4) = (int)data;
         *(int*)((byte*)c + 8) = (int)_Newcapacity * 40 + (int)data;
@@ -404,19 +404,19 @@ internal partial class Module1
         return 107374182u;
     }
 
-    internal static unsafe void EmplaceBackCopy(std.vv* c, SmjCCLItemInfo* e)
+    internal static unsafe void EmplaceBackCopy(std.uninitialized_backout_SmjCCLItemInfo* c, SmjCCLItemInfo* e)
     {
         ConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
-    internal static unsafe void EmplaceBackMove(std.vv* c, SmjCCLItemInfo* e)
+    internal static unsafe void EmplaceBackMove(std.uninitialized_backout_SmjCCLItemInfo* c, SmjCCLItemInfo* e)
     {
         MoveConstructCclItemInfo((SmjCCLItemInfo*)*(int*)((byte*)c + 4), e);
         *(int*)((byte*)c + 4) = *(int*)((byte*)c + 4) + 40;
     }
 
-    internal static unsafe SmjCCLItemInfo* Allocate(std.vs* c, uint _Count)
+    internal static unsafe SmjCCLItemInfo* Allocate(std.allocator_SmjCCLItemInfo* c, uint _Count)
     {
         // Counts above the 40-byte limit call ThrowBadArrayNewLength, because the multiplication
         // below would otherwise wrap.
@@ -913,7 +913,7 @@ internal partial class Module1
         Tidy(c);
     }
 
-    internal static unsafe void DestroyContainer(std.xp* c)
+    internal static unsafe void DestroyContainer(std.vector_unique_ptr_CmjSheet* c)
     {
         Tidy(c);
     }

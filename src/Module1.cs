@@ -833,7 +833,7 @@ internal partial class Module1
 		return (std.ei*)buffer;
 	}
 
-	internal unsafe static void ReleaseBuffer(std.et* self)
+	internal unsafe static void ReleaseBuffer(std.tidy_guard_vector_SmjCaptureDestinationInfo* self)
 	{
 		uint buffer = (uint)(*(int*)self);
 		if (buffer != 0u)
@@ -865,7 +865,7 @@ internal partial class Module1
 		return (std.ep*)buffer;
 	}
 
-	internal unsafe static void EmplaceBack(std.ev* self, SmjCaptureDestinationInfo* value)
+	internal unsafe static void EmplaceBack(std.uninitialized_backout_SmjCaptureDestinationInfo* self, SmjCaptureDestinationInfo* value)
 	{
 		// Constructs the new element at the end pointer at +4, then advances that pointer by one
 		// 16-byte element. The caller must make sure capacity remains.

@@ -33,7 +33,7 @@ public unsafe class ContainerTests
         Assert.Equal(0x5151, *((int*)built + 3));
         std.vector_SmjCaptureDestinationInfo* copy = (std.vector_SmjCaptureDestinationInfo*)Module1.@new(12u);
         Module1.CopyVector(copy, built);
-        std.et* guard = (std.et*)Module1.@new(4u);
+        std.tidy_guard_vector_SmjCaptureDestinationInfo* guard = (std.tidy_guard_vector_SmjCaptureDestinationInfo*)Module1.@new(4u);
         *(int*)guard = (int)built;
         Module1.ReleaseBuffer(guard);
 

@@ -33,17 +33,17 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct ep { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct eq { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct es { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct et { private byte m_nativeData; } // guard holding the address of a std.vector_SmjCaptureDestinationInfo
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct tidy_guard_vector_SmjCaptureDestinationInfo { private byte m_nativeData; } // guard holding the address of a std.vector_SmjCaptureDestinationInfo
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct eu { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ev { private byte m_nativeData; } // range under construction: first, last
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct uninitialized_backout_SmjCaptureDestinationInfo { private byte m_nativeData; } // range under construction: first, last
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fa { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fb { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_CStringW { private byte m_nativeData; } // vector of CStringW: first, last, end
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_SmjCCLItemInfo { private byte m_nativeData; } // vector of 40-byte SmjCCLItemInfo: first, last, end
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct vs { private byte m_nativeData; }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_SmjCCLItemInfo { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct vt { private byte m_nativeData; }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct vu { private byte m_nativeData; } // guard holding the address of a std.vector_SmjCCLItemInfo
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct vv { private byte m_nativeData; } // range under construction: first, last
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct tidy_guard_vector_SmjCCLItemInfo { private byte m_nativeData; } // guard holding the address of a std.vector_SmjCCLItemInfo
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct uninitialized_backout_SmjCCLItemInfo { private byte m_nativeData; } // range under construction: first, last
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct vz { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct wd { private byte m_nativeData; }
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct wh { private byte m_nativeData; } // vector of bucket entries: first, last, end
@@ -63,7 +63,7 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct xl { private byte m_nativeData; } // hash table: std.xm list +4, std.xo buckets +12
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct xm { private byte m_nativeData; } // list of 16-byte nodes, CStringW key +8
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xo { private byte m_nativeData; } // vector of bucket entries
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xp { private byte m_nativeData; } // vector of std.unique_ptr_CmjSheet
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct vector_unique_ptr_CmjSheet { private byte m_nativeData; } // vector of std.unique_ptr_CmjSheet
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct xr { private byte m_nativeData; } // vector of CStringW
     [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct xz { private byte m_nativeData; }
 
@@ -158,7 +158,7 @@ internal partial class Module1
             ThrowBadArrayNewLength();
         }
         ReserveCapacity(self, count);
-        std.ev range;
+        std.uninitialized_backout_SmjCaptureDestinationInfo range;
         *(int*)&range = *(int*)self;
         *((int*)&range + 1) = *(int*)self;
         for (int element = *(int*)first; element != *(int*)last; element += 16)
@@ -259,10 +259,10 @@ internal partial class Module1
             ThrowBadArrayNewLength();
         }
         uint capacity = CalculateGrowth(c, size + 1u);
-        SmjCCLItemInfo* buffer = Allocate((std.vs*)c, capacity);
+        SmjCCLItemInfo* buffer = Allocate((std.allocator_SmjCCLItemInfo*)c, capacity);
         SmjCCLItemInfo* inserted = (SmjCCLItemInfo*)((byte*)buffer + (where - (uint)first));
         ConstructCclItemInfo(inserted, e);
-        std.vv range;
+        std.uninitialized_backout_SmjCCLItemInfo range;
         *(int*)&range = (int)buffer;
         *((int*)&range + 1) = (int)buffer;
         for (int item = first; item != last; item += 40)
@@ -330,7 +330,7 @@ internal partial class Module1
         DestroyVector(c, 4u, null);
     }
 
-    internal static unsafe void Tidy(std.xp* c)
+    internal static unsafe void Tidy(std.vector_unique_ptr_CmjSheet* c)
     {
         DestroyVector(c, 4u, &DestroySheetPointer);
     }
